@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using System.Threading.Tasks;
 using RegistryUtils;
 using Task = System.Threading.Tasks.Task;
@@ -36,6 +37,11 @@ namespace SystemZERO
         private Icon _zeroIcon, _shieldIcon, _errorIcon;
         private Image _shieldOk, _shieldInfo, _shieldCancel, _aTick, _aCross;
 
+        private delegate void InitialiseSoftwareDelegate();
+        private delegate void InitialiseOnDisplayDelegate();
+        private delegate void AddItemDelegate(string entryName, string entryPath, bool registryEntryType);
+        private delegate void UpdateRoutineDelegate();
+
         #endregion
 
         #region Startup Monitor Registry Monitoring
@@ -50,7 +56,7 @@ namespace SystemZERO
         private string[] _rmhkcuRunServicesOnceSnapShot = new string[ArraySize];
         private string[] _rmhkcuPoliciesRunSnapShot = new string[ArraySize];
         private string[] _rmhklmRunServicesSnapShot = new string[ArraySize];
-        private readonly string[] _rmhklmRunServicesOnceSnapShot = new string[ArraySize];
+        private string[] _rmhklmRunServicesOnceSnapShot = new string[ArraySize];
         private string[] _rmhklmRunServiceSnapShot = new string[ArraySize];
         private string[] _rmhklmRunServiceOnceSnapShot = new string[ArraySize];
         private string[] _rmhklmPoliciesRunSnapShot = new string[ArraySize];
@@ -80,6 +86,27 @@ namespace SystemZERO
         private RegistryMonitor _rmhkcuWindows = null;
         private RegistryMonitor _rmhklmWow6432NodeRun = null;
         private RegistryMonitor _rmhklmWow6432NodeRunOnce = null;
+
+        /// <summary>
+        /// Watched startup keys, opened read-only; null where the key does not exist.
+        /// </summary>
+        private readonly RegistryKey RmlmRunKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");
+        private readonly RegistryKey RmlmRunOnceKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce");
+        private readonly RegistryKey RmhkcuRunKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");
+        private readonly RegistryKey RmhkcuRunOnceKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce");
+        private readonly RegistryKey RmhklmRunOnceExKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\RunOnceEx");
+        private readonly RegistryKey RmhkcuRunServicesKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\RunServices");
+        private readonly RegistryKey RmhkcuRunServicesOnceKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\RunServicesOnce");
+        private readonly RegistryKey RmhkcuPoliciesRunKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Policies\Explorer\Run");
+        private readonly RegistryKey RmhklmRunServicesKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\RunServices");
+        private readonly RegistryKey RmhklmRunServicesOnceKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\RunServicesOnce");
+        private readonly RegistryKey RmhklmRunServiceKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\RunService");
+        private readonly RegistryKey RmhklmRunServiceOnceKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\RunServiceOnce");
+        private readonly RegistryKey RmhklmPoliciesRunKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Policies\Explorer\Run");
+        private readonly RegistryKey RmhklmUserInitKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\Winlogon\Userinit");
+        private readonly RegistryKey RmhkcuWindowsKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\Windows");
+        private readonly RegistryKey RmhklmWow6432NodeRunKey = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Run");
+        private readonly RegistryKey RmhklmWow6432NodeRunOnceKey = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\RunOnce");
 
         #endregion
 

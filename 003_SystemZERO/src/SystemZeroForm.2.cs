@@ -9,7 +9,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using ZERO.Shared;
+using ZEROShared;
 using Microsoft.Win32;
 using RegistryUtils;
 using SystemZERO.Properties;

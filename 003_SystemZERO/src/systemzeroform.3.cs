@@ -12,7 +12,7 @@ using System.Windows.Forms;
 using System.Diagnostics;
 using System.IO;
 using RegistryUtils;
-using ZERO.Shared;
+using ZEROShared;
 using Process = System.Diagnostics.Process;
 
 namespace SystemZERO

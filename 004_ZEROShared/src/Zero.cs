@@ -9,7 +9,7 @@ using System.Security.Principal;
 using System.Text;
 using System.Windows;
 using System.Windows.Forms;
-using VistaApi;
+using static ZEROShared.VistaApi;
 using Application = System.Windows.Forms.Application;
 using Screen = System.Windows.Forms.Screen;
 using TaskDialogInterop;
