@@ -302,7 +302,7 @@ namespace ZEROSystem
                     _allUsersStartup = _zero.GetEnvironmentVariable("%ALLUSERSPROFILE%") + @"\Start Menu\Programs\Startup";
                     _userStartup = _zero.GetEnvironmentVariable("%USERPROFILE%") + @"\Start Menu\Programs\Startup";
                 }
-            });
+            }).Wait();
             Task.Run(() =>
             {
                 // Major 6 keeps Quick Launch under APPDATA; other versions build it from HOMEDRIVE
@@ -315,7 +315,7 @@ namespace ZEROSystem
                 {
                     _quickLaunchPath = _zero.GetEnvironmentVariable("%HOMEDRIVE%") + _zero.GetEnvironmentVariable("%HOMEPATH%") + @"\Application Data" + @"\Microsoft\Internet Explorer\Quick Launch";
                 }
-            }); //  The location of each users quick launch shortcuts folder 
+            }).Wait(); //  The location of each users quick launch shortcuts folder 
             try
             {
                 if (HklmRunKey != null)
@@ -2172,7 +2172,11 @@ namespace ZEROSystem
         {
             grid.AllowUserToOrderColumns = true;
             grid.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-            grid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
+            // Mono's grid fails to bind columns with cell-based sizing while its new row is shown,
+            // so there the columns fill the grid instead.
+            grid.AutoSizeColumnsMode = Type.GetType("Mono.Runtime") == null
+                ? DataGridViewAutoSizeColumnsMode.AllCells
+                : DataGridViewAutoSizeColumnsMode.Fill;
             grid.AutoSizeRowsMode = DataGridViewAutoSizeRowsMode.AllCells;
             grid.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
             if (popup != null)
