@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ZERO.Tests
+{
+    /// <summary>
+    /// Runs the forms on one message loop thread, answers their modal dialogs and reaches their
+    /// private members, as a user would through the window.
+    /// </summary>
+    internal static class Ui
+    {
+        private static Thread _thread;
+        private static Control _invoker;
+
+        /// <summary>Button pressed on the next message boxes.</summary>
+        public static DialogResult Answer = DialogResult.Yes;
+
+        /// <summary>Fills any other modal dialog before it is accepted with OK.</summary>
+        public static Action<Form> FillDialog;
+
+        /// <summary>Captions of the message boxes shown so far.</summary>
+        public static readonly List<string> Captions = new List<string>();
+
+        public static string RunFolder
+        {
+            get { return Environment.GetEnvironmentVariable("ZERO_RUN"); }
+        }
+
+        public static T Run<T>(Func<T> func)
+        {
+            Start();
+            return (T)_invoker.Invoke(func);
+        }
+
+        public static void Run(Action action)
+        {
+            Run(() => { action(); return 0; });
+        }
+
+        public static void WaitFor(Func<bool> condition, int milliseconds = 15000)
+        {
+            var end = DateTime.Now.AddMilliseconds(milliseconds);
+            while (!Run(condition))
+            {
+                Assert.True(DateTime.Now < end, "timed out waiting for the condition");
+                Thread.Sleep(100);
+            }
+        }
+
+        /// <summary>Calls a private event handler of the form on the loop thread.</summary>
+        public static void Fire(object form, string handler, EventArgs e = null)
+        {
+            Run(() => Call(form, handler, form, e));
+        }
+
+        public static T Get<T>(object owner, string name)
+        {
+            var type = owner as Type ?? owner.GetType();
+            var field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static);
+            return (T)field.GetValue(owner is Type ? null : owner);
+        }
+
+        public static object Call(object owner, string name, params object[] args)
+        {
+            var method = owner.GetType().GetMethods(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance)
+                .First(m => m.Name == name && m.GetParameters().Length == args.Length);
+            try
+            {
+                return method.Invoke(owner, args);
+            }
+            catch (TargetInvocationException ex)
+            {
+                throw ex.InnerException;
+            }
+        }
+
+        public static string Started()
+        {
+            var log = Path.Combine(RunFolder, "started.log");
+            return File.Exists(log) ? File.ReadAllText(log) : string.Empty;
+        }
+
+        private static void Start()
+        {
+            if (_thread != null && _thread.IsAlive && _invoker.IsHandleCreated)
+                return;
+            var ready = new ManualResetEvent(false);
+            _thread = new Thread(() =>
+            {
+                _invoker = new Control();
+                _invoker.CreateControl();
+                var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                timer.Tick += (sender, e) => AnswerDialogs();
+                timer.Start();
+                ready.Set();
+                Application.Run();
+            });
+            _thread.SetApartmentState(ApartmentState.STA);
+            _thread.IsBackground = true;
+            _thread.Start();
+            ready.WaitOne();
+        }
+
+        private static void AnswerDialogs()
+        {
+            foreach (var form in Application.OpenForms.Cast<Form>().ToList())
+            {
+                if (form.GetType().Name == "MessageBoxForm")
+                {
+                    Captions.Add(form.Text);
+                    form.DialogResult = Answer;
+                }
+                else if (form.Modal && FillDialog != null)
+                {
+                    FillDialog(form);
+                    form.DialogResult = DialogResult.OK;
+                }
+            }
+        }
+    }
+}
