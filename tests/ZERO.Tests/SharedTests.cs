@@ -81,7 +81,7 @@ namespace ZERO.Tests
         [Fact]
         public void ErrorReport_MailsTheExceptionToTheReportAddress()
         {
-            var message = Mail.Send(() => _zero.ErrorReport("Probe App", "probe subject", new InvalidOperationException("ProbeFailure42")));
+            var message = Mail.Send(() => _zero.ErrorReport("Probe App", "probe subject", new InvalidOperationException("ProbeFailure42")), "ProbeFailure42");
 
             Assert.Contains("Subject: Probe App v0.45 probe subject", message);
             Assert.Contains("bugreports@mail.example", message);
@@ -113,7 +113,8 @@ namespace ZERO.Tests
     /// <summary>Reads what the SMTP sink of the run environment received.</summary>
     internal static class Mail
     {
-        public static string Send(Action send)
+        /// <summary>Runs the action and returns the first new message that holds the marker.</summary>
+        public static string Send(Action send, string marker)
         {
             var folder = Path.Combine(Ui.RunFolder, "mail");
             var before = Directory.GetFiles(folder);
@@ -121,14 +122,13 @@ namespace ZERO.Tests
             var end = DateTime.Now.AddSeconds(20);
             while (DateTime.Now < end)
             {
-                var added = Directory.GetFiles(folder).Except(before).ToList();
-                if (added.Count > 0)
-                {
-                    Thread.Sleep(200);
-                    // Quoted-printable soft line breaks are joined so the text reads whole.
-                    return File.ReadAllText(added[0]).Replace("=\r\n", string.Empty).Replace("=\n", string.Empty);
-                }
-                Thread.Sleep(200);
+                Thread.Sleep(300);
+                // Quoted-printable soft line breaks are joined so the text reads whole.
+                var found = Directory.GetFiles(folder).Except(before)
+                    .Select(file => File.ReadAllText(file).Replace("=\r\n", string.Empty).Replace("=\n", string.Empty))
+                    .FirstOrDefault(text => text.Contains(marker));
+                if (found != null)
+                    return found;
             }
             throw new TimeoutException("no mail arrived");
         }

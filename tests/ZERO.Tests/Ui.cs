@@ -45,6 +45,12 @@ namespace ZERO.Tests
             Run(() => { action(); return 0; });
         }
 
+        /// <summary>Waits for the loop thread to end, as it does when a programme exits.</summary>
+        public static bool Ended(int milliseconds)
+        {
+            return _thread.Join(milliseconds);
+        }
+
         public static void WaitFor(Func<bool> condition, int milliseconds = 15000)
         {
             var end = DateTime.Now.AddMilliseconds(milliseconds);
@@ -82,10 +88,16 @@ namespace ZERO.Tests
             }
         }
 
+        /// <summary>What the recording stand-ins of stubs/bin were started with.</summary>
         public static string Started()
         {
             var log = Path.Combine(RunFolder, "started.log");
             return File.Exists(log) ? File.ReadAllText(log) : string.Empty;
+        }
+
+        public static void ForgetStarted()
+        {
+            File.Delete(Path.Combine(RunFolder, "started.log"));
         }
 
         private static void Start()

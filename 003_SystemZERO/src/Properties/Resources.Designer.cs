@@ -11,8 +11,6 @@ namespace SystemZERO.Properties {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
-        private static global::System.Globalization.CultureInfo resourceCulture;
-        
         internal Resources() {
         }
         
@@ -27,49 +25,49 @@ namespace SystemZERO.Properties {
 
         internal static global::System.Drawing.Bitmap BG5 {
             get {
-                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("BG5", resourceCulture)));
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("BG5")));
             }
         }
 
         internal static global::System.Drawing.Bitmap Shield_OK {
             get {
-                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("Shield_OK", resourceCulture)));
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("Shield_OK")));
             }
         }
 
         internal static global::System.Drawing.Bitmap tick {
             get {
-                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("tick", resourceCulture)));
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("tick")));
             }
         }
 
         internal static global::System.Drawing.Bitmap untick {
             get {
-                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("untick", resourceCulture)));
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("untick")));
             }
         }
 
         internal static global::System.Drawing.Bitmap inetcpl_cpl_I1180_0409 {
             get {
-                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("inetcpl_cpl_I1180_0409", resourceCulture)));
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("inetcpl_cpl_I1180_0409")));
             }
         }
 
         internal static global::System.Drawing.Bitmap mmc_exe_I0080_0409 {
             get {
-                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("mmc_exe_I0080_0409", resourceCulture)));
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("mmc_exe_I0080_0409")));
             }
         }
 
         internal static global::System.Drawing.Bitmap mobsync_exe_I0001_0409 {
             get {
-                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("mobsync_exe_I0001_0409", resourceCulture)));
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("mobsync_exe_I0001_0409")));
             }
         }
 
         internal static global::System.Drawing.Bitmap imageres_dll_I0062_0409 {
             get {
-                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("imageres_dll_I0062_0409", resourceCulture)));
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("imageres_dll_I0062_0409")));
             }
         }
     }
