@@ -360,7 +360,7 @@ namespace ZEROSystem
                 }
                 if (!string.IsNullOrWhiteSpace(_allUsersStartup) && Directory.Exists(_allUsersStartup))
                 {
-                    Task.Run(() => StartupCommonGrid.DataSource = DirectoryToGrid("AllUsersStartupFolder", _allUsersStartup, StartupCommonTab));
+                    Task.Run(() => InvokeGrid(StartupCommonGrid, DirectoryToGrid("AllUsersStartupFolder", _allUsersStartup, StartupCommonTab)));
                 }
                 else
                 {

@@ -22,8 +22,8 @@ namespace ZERO.Tests
             Ui.Captions.Clear();
             Ui.ForgetStarted();
             Ui.FillDialog = null;
-            using (var run = Registry.CurrentUser.OpenSubKey(RunKey, true))
-                run.SetValue("ZeroManagerProbe", "/bin/true");
+            SetProbe();
+            ReopenKeys();
             _form = Ui.Run(() =>
             {
                 var started = new ZeroSystemForm();
@@ -31,6 +31,7 @@ namespace ZERO.Tests
                 return started;
             });
             Ui.WaitFor(() => _form.Text.EndsWith("]") && Names("HKCURunGrid").Contains("ZeroManagerProbe"));
+            Select("ZeroManagerProbe");
         }
 
         public void Dispose()
@@ -40,6 +41,29 @@ namespace ZERO.Tests
             using (var run = Registry.CurrentUser.OpenSubKey(RunKey, true))
                 foreach (var name in run.GetValueNames().Where(n => n.StartsWith("Zero") || n.Length == 0))
                     run.DeleteValue(name);
+        }
+
+        /// <summary>
+        /// The form keeps its keys in static fields, opened once a process; each test opens them
+        /// anew, as the programme does when it starts.
+        /// </summary>
+        private static void ReopenKeys()
+        {
+            foreach (var field in typeof(ZeroSystemForm).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .Where(f => f.FieldType == typeof(RegistryKey)))
+            {
+                var key = (RegistryKey)field.GetValue(null);
+                if (key == null)
+                    continue;
+                var hive = key.Name.StartsWith("HKEY_LOCAL_MACHINE") ? Registry.LocalMachine : Registry.CurrentUser;
+                field.SetValue(null, hive.OpenSubKey(key.Name.Substring(key.Name.IndexOf('\\') + 1)));
+            }
+        }
+
+        internal static void SetProbe()
+        {
+            using (var run = Registry.CurrentUser.OpenSubKey(RunKey, true))
+                run.SetValue("ZeroManagerProbe", "/bin/true");
         }
 
         private T C<T>(string name)
@@ -106,7 +130,6 @@ namespace ZERO.Tests
         [Fact]
         public void Add_WritesTheSubFormEntryToTheKeyInView()
         {
-            Select("ZeroManagerProbe");
             Ui.FillDialog = dialog =>
             {
                 ((SubForm)dialog).NameEdit.Text = "ZeroAdded";
@@ -122,7 +145,6 @@ namespace ZERO.Tests
         [Fact]
         public void Edit_RenamesAndRepointsTheSelectedEntry()
         {
-            Select("ZeroManagerProbe");
             string shownName = null, shownPath = null;
             Ui.FillDialog = dialog =>
             {
@@ -145,7 +167,6 @@ namespace ZERO.Tests
         [Fact]
         public void Delete_RemovesTheSelectedEntryOnlyAfterConfirmation()
         {
-            Select("ZeroManagerProbe");
             Ui.Answer = DialogResult.No;
             Ui.Fire(_form, "RPDelete_Click");
             Assert.Equal("/bin/true", Value("ZeroManagerProbe"));
@@ -160,7 +181,6 @@ namespace ZERO.Tests
         [Fact]
         public void Delete_OfAValueAlreadyGone_IsReportedNotThrown()
         {
-            Select("ZeroManagerProbe");
             using (var run = Registry.CurrentUser.OpenSubKey(RunKey, true))
                 run.DeleteValue("ZeroManagerProbe");
 
@@ -203,7 +223,6 @@ namespace ZERO.Tests
         [Fact]
         public void SearchItemsAndCopyrightLink_OpenTheBrowser()
         {
-            Select("ZeroManagerProbe");
 
             Ui.Fire(_form, "RPBingName_Click");
             Ui.Fire(_form, "RPBingPath_Click");

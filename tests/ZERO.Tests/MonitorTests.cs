@@ -366,12 +366,15 @@ namespace ZERO.Tests
             ShowForm();
             Ui.Fire(_form, "RefreshListButton_Click");
             Ui.Run(() => C<CheckedListBox>("ActiveProcessCLB").SetItemChecked(Items("ActiveProcessCLB").IndexOf(probe.ProcessName + ".exe"), true));
+            // Switched on first: its offer to switch on would come from a worker thread while the
+            // window thread waits for that worker.
+            Ui.Fire(_form, "TIEnabledOptimiser_Click");
+            Ui.WaitFor(() => C<CheckBox>("EnableProcessOptimiserCheckBox").Checked);
 
             Ui.Fire(_form, "OptimiseProcessButton_Click");
             Assert.Equal(new[] { probe.ProcessName + ".exe" }, Items("OptimiseProcessesListBox"));
             Ui.Run(() =>
             {
-                Assert.True(C<CheckBox>("EnableProcessOptimiserCheckBox").Checked);
                 Assert.True(C<Timer>("ProcessOptimiseTimer").Enabled);
                 Assert.Equal("Disable Programme Optimiser", C<ToolStripMenuItem>("TIEnabledOptimiser").Text);
             });

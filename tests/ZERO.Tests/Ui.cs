@@ -37,7 +37,11 @@ namespace ZERO.Tests
         public static T Run<T>(Func<T> func)
         {
             Start();
-            return (T)_invoker.Invoke(func);
+            if (!_invoker.InvokeRequired)
+                return func();
+            var call = _invoker.BeginInvoke(func);
+            Assert.True(call.AsyncWaitHandle.WaitOne(60000), "the window thread did not answer");
+            return (T)_invoker.EndInvoke(call);
         }
 
         public static void Run(Action action)
@@ -51,12 +55,12 @@ namespace ZERO.Tests
             return _thread.Join(milliseconds);
         }
 
-        public static void WaitFor(Func<bool> condition, int milliseconds = 15000)
+        public static void WaitFor(Func<bool> condition, int milliseconds = 15000, Func<string> state = null)
         {
             var end = DateTime.Now.AddMilliseconds(milliseconds);
             while (!Run(condition))
             {
-                Assert.True(DateTime.Now < end, "timed out waiting for the condition");
+                Assert.True(DateTime.Now < end, "timed out waiting for the condition" + (state == null ? string.Empty : ": " + Run(state)));
                 Thread.Sleep(100);
             }
         }
@@ -134,6 +138,11 @@ namespace ZERO.Tests
                 {
                     FillDialog(form);
                     form.DialogResult = DialogResult.OK;
+                }
+                else if (form.Modal)
+                {
+                    Captions.Add(form.Text);
+                    form.DialogResult = DialogResult.Cancel;
                 }
             }
         }
