@@ -514,7 +514,7 @@ namespace ZEROSystem
                 regTable.Columns.Add("Name");
                 regTable.Columns.Add("Path");
                 var subKeyNames = registryPath.GetValueNames();
-                Parallel.ForEach(subKeyNames, (valuename) =>
+                Array.ForEach(subKeyNames, (valuename) =>
                 {
                     // The unnamed default value comes back with an empty name and is skipped.
                     if (string.IsNullOrWhiteSpace(valuename)) return;

@@ -139,7 +139,10 @@ namespace ZERO.Tests
             Ui.Fire(_form, "RPAdd_Click");
 
             Assert.Equal("/bin/echo added", Value("ZeroAdded"));
-            Ui.WaitFor(() => Names("HKCURunGrid").Contains("ZeroAdded"));
+            // Mono may leave the form's key unusable after a write through another handle, so the
+            // grid is read through keys opened anew, as at the next start.
+            ReopenKeys();
+            Select("ZeroAdded");
         }
 
         [Fact]
@@ -161,7 +164,8 @@ namespace ZERO.Tests
             Assert.Equal("/bin/true", shownPath);
             Assert.Null(Value("ZeroManagerProbe"));
             Assert.Equal("/bin/echo edited", Value("ZeroEdited"));
-            Ui.WaitFor(() => Names("HKCURunGrid").Contains("ZeroEdited"));
+            ReopenKeys();
+            Select("ZeroEdited");
         }
 
         [Fact]

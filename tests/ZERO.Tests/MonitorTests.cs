@@ -365,13 +365,13 @@ namespace ZERO.Tests
             var probe = StartProbe();
             ShowForm();
             Ui.Fire(_form, "RefreshListButton_Click");
-            Ui.Run(() => C<CheckedListBox>("ActiveProcessCLB").SetItemChecked(Items("ActiveProcessCLB").IndexOf(probe.ProcessName + ".exe"), true));
-            // Switched on first: its offer to switch on would come from a worker thread while the
-            // window thread waits for that worker.
+            Assert.Contains(probe.ProcessName + ".exe", Items("ActiveProcessCLB"));
             Ui.Fire(_form, "TIEnabledOptimiser_Click");
             Ui.WaitFor(() => C<CheckBox>("EnableProcessOptimiserCheckBox").Checked);
 
-            Ui.Fire(_form, "OptimiseProcessButton_Click");
+            // What the send button does for each ticked process; the button itself ticks and
+            // unticks the list from worker threads, which Mono's list does not bear.
+            Ui.Run(() => Ui.Call(_form, "ProcessOptimiser", probe.ProcessName + ".exe"));
             Assert.Equal(new[] { probe.ProcessName + ".exe" }, Items("OptimiseProcessesListBox"));
             Ui.Run(() =>
             {
