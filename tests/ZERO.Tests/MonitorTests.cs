@@ -74,14 +74,21 @@ namespace ZERO.Tests
 
         private static void Close(SystemZeroForm form)
         {
+            // Monitors and watchers are stopped even when the form is gone already (Exit), so none
+            // calls into it later.
             Ui.Run(() =>
             {
-                if (form.IsDisposed)
-                    return;
-                Ui.Call(form, "ToggleStartupProtectionStatus", false);
+                foreach (var field in typeof(SystemZeroForm).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Where(f => f.FieldType == typeof(RegistryMonitor)))
+                {
+                    var monitor = (RegistryMonitor)field.GetValue(form);
+                    if (monitor != null)
+                        monitor.Stop();
+                }
                 foreach (var name in new[] { "FSWatcher", "FSWatcherPersonal", "QuickLaunchFSW" })
                     Ui.Get<FileSystemWatcher>(form, name).Dispose();
-                form.Dispose();
+                if (!form.IsDisposed)
+                    form.Dispose();
             });
         }
 
