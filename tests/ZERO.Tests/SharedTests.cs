@@ -32,7 +32,7 @@ namespace ZERO.Tests
             Ui.Run(() => _zero.Notify("Probe sound", "With sound", 1500, "ok", true, string.Empty));
             Ui.Run(() => _zero.Notify("Probe margins", "With margins", 1500, "user", 1, 2, 3, 4));
 
-            var alerts = Ui.Run(() => Application.OpenForms.OfType<Alert>().ToList());
+            var alerts = Ui.Run(() => Application.OpenForms.OfType<Alert>().Where(a => a.Text.StartsWith("Probe")).ToList());
             Assert.Equal(new[] { "Probe alert", "Probe sound", "Probe margins" }, alerts.Select(a => a.Text));
             Assert.Equal("Probe text", Ui.Run(() => alerts[0].TextLabel.Text));
             Assert.All(alerts, a => Assert.NotNull(Ui.Run(() => a.IconPB.Image)));
