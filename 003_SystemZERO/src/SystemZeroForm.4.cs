@@ -466,7 +466,7 @@ namespace SystemZERO
         {
             //get all tick processes in the list and set to optimise
 
-            Parallel.For(0, ActiveProcessCLB.Items.Count, i =>
+            Enumerable.Range(0, ActiveProcessCLB.Items.Count).ToList().ForEach(i =>
             {
                 if (ActiveProcessCLB.GetItemCheckState(i) != CheckState.Checked) return;
 

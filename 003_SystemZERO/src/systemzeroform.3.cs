@@ -120,7 +120,7 @@ namespace SystemZERO
             ActiveProcessCLB.Items.Clear();
             // Lists processes as "name.exe" so entries match the form used in the banned list.
             Process[] processlist = Process.GetProcesses();
-            Parallel.ForEach(processlist, item =>
+            Array.ForEach(processlist, item =>
             {
                 string zname = item.ProcessName + ".exe";
                 // svchost and Idle are never offered for banning or ending.

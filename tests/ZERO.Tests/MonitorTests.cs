@@ -372,16 +372,14 @@ namespace ZERO.Tests
             var probe = StartProbe();
             ShowForm();
             Ui.Fire(_form, "RefreshListButton_Click");
-            Assert.Contains(probe.ProcessName + ".exe", Items("ActiveProcessCLB"));
-            Ui.Fire(_form, "TIEnabledOptimiser_Click");
-            Ui.WaitFor(() => C<CheckBox>("EnableProcessOptimiserCheckBox").Checked);
+            Ui.Run(() => C<CheckedListBox>("ActiveProcessCLB").SetItemChecked(Items("ActiveProcessCLB").IndexOf(probe.ProcessName + ".exe"), true));
 
-            // What the send button does for each ticked process; the button itself ticks and
-            // unticks the list from worker threads, which Mono's list does not bear.
-            Ui.Run(() => Ui.Call(_form, "ProcessOptimiser", probe.ProcessName + ".exe"));
+            Ui.Fire(_form, "OptimiseProcessButton_Click");
             Assert.Equal(new[] { probe.ProcessName + ".exe" }, Items("OptimiseProcessesListBox"));
+            Assert.Equal(new[] { "Process Optimiser" }, Ui.Captions);
             Ui.Run(() =>
             {
+                Assert.True(C<CheckBox>("EnableProcessOptimiserCheckBox").Checked);
                 Assert.True(C<Timer>("ProcessOptimiseTimer").Enabled);
                 Assert.Equal("Disable Programme Optimiser", C<ToolStripMenuItem>("TIEnabledOptimiser").Text);
             });
