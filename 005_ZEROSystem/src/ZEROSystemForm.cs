@@ -1627,6 +1627,8 @@ namespace ZEROSystem
                 RPDelete.Enabled = false;
                 RPEdit.Enabled = false;
                 RPRun.Enabled = false;
+                RPBingName.Enabled = false;
+                RPBingPath.Enabled = false;
                 SPStop.Enabled = false;
                 SPStart.Enabled = false;
                 PPEndProcess.Enabled = false;

@@ -208,6 +208,24 @@ namespace ZERO.Tests
         }
 
         [Fact]
+        public void RowMenu_OnAnEmptyGrid_DisablesEveryRowAction()
+        {
+            Ui.Fire(_form, "Grid_Click");
+            Assert.True(Ui.Run(() => C<ToolStripMenuItem>("RPBingName").Enabled));
+
+            Ui.Run(() => C<TabControl>("TabControl").SelectedTab = C<TabPage>("HKCURunOnceTab"));
+            Ui.Fire(_form, "TabControl_Click");
+            Ui.Fire(_form, "Grid_Click");
+
+            Ui.Run(() =>
+            {
+                foreach (var item in new[] { "RPDelete", "RPEdit", "RPRun", "RPBingName", "RPBingPath" })
+                    Assert.False(C<ToolStripMenuItem>(item).Enabled, item);
+                Assert.Equal("Bing the selected item by path: Current selection is empty!", C<ToolStripMenuItem>("RPBingPath").Text);
+            });
+        }
+
+        [Fact]
         public void Execute_RunsTheSelectedPath()
         {
             var marker = Path.Combine(Ui.RunFolder, "executed");
