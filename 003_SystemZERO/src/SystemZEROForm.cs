@@ -41,6 +41,8 @@ namespace SystemZERO
         private delegate void InitialiseOnDisplayDelegate();
         private delegate void AddItemDelegate(string entryName, string entryPath, bool registryEntryType);
         private delegate void UpdateRoutineDelegate();
+        private delegate void UserAlertsDelegate(string title, string text, int timeout, string picture, ToolTipIcon icon);
+        private delegate void ToggleProcessOptimiserStatusDelegate(bool optimiserStatus);
 
         #endregion
 
@@ -600,10 +602,12 @@ namespace SystemZERO
 
         /// <summary>
         /// Initialisation runs on a thread-pool task, so the form can appear before
-        /// InitialiseSoftware has finished.
+        /// InitialiseSoftware has finished. It runs once: Mono raises Load again when the form's
+        /// handle is recreated (ShowInTaskbar), .NET does not.
         /// </summary>
         private void SystemZEROForm_Load(object sender, EventArgs e)
         {
+            Load -= SystemZEROForm_Load;
             Task.Run(InitialiseSoftware);
         }
 

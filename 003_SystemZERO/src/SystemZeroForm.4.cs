@@ -138,12 +138,17 @@ namespace SystemZERO
             // updates" alert, and none of the update controls below are touched.
             if (!_zero.UpdateCheck(out newver)) return false;
 
-            TIWebsiteUpdate.Enabled = true;
-            // The product name is read from the tray icon's current balloon title, which
-            // BalloonTip replaces with each alert's title.
-            CopyrightLinkLabel.Text = String.Format("{0} v {1} is now available for download (Click here).", TrayIcon.BalloonTipTitle, newver);
-            UpdateButton.Text = "Click here to download v" + newver;
-            UpdateButton.Visible = true;
+            // The controls change on the UI thread; the check itself may run on a pool thread.
+            MethodInvoker showUpdate = () =>
+            {
+                TIWebsiteUpdate.Enabled = true;
+                // The product name is read from the tray icon's current balloon title, which
+                // BalloonTip replaces with each alert's title.
+                CopyrightLinkLabel.Text = String.Format("{0} v {1} is now available for download (Click here).", TrayIcon.BalloonTipTitle, newver);
+                UpdateButton.Text = "Click here to download v" + newver;
+                UpdateButton.Visible = true;
+            };
+            if (InvokeRequired) BeginInvoke(showUpdate); else showUpdate();
             Task.Run(
                 () =>
                     UserAlerts("Z.E.R.O. - An update is available!",
@@ -235,6 +240,11 @@ namespace SystemZERO
 
         private void UserAlerts(string title, string text, int timeout, string picture, ToolTipIcon icon)
         {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new UserAlertsDelegate(UserAlerts), new object[] { title, text, timeout, picture, icon });
+                return;
+            }
             // The checkbox chooses between the app's own notifier and the Windows balloon tip. The
             // picture key is used only by Notify, and the icon only by the balloon.
             if (AlertCB.Checked)
@@ -611,6 +621,11 @@ namespace SystemZERO
         //optimiser on/off processes
         private void ToggleProcessOptimiserStatus(bool optimiserStatus)
         {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new ToggleProcessOptimiserStatusDelegate(ToggleProcessOptimiserStatus), optimiserStatus);
+                return;
+            }
             if (optimiserStatus)//on
             {
                 ProcessOptimiserStatusPB.Image = _aTick;

@@ -981,7 +981,6 @@ namespace SystemZERO
             | System.Windows.Forms.AnchorStyles.Right)));
             this.EnableStartupMonitorCB.AutoSize = true;
             this.EnableStartupMonitorCB.Checked = global::SystemZERO.Properties.Settings.Default.StartupMonitor;
-            this.EnableStartupMonitorCB.CheckState = System.Windows.Forms.CheckState.Checked;
             this.EnableStartupMonitorCB.DataBindings.Add(new System.Windows.Forms.Binding("Checked", global::SystemZERO.Properties.Settings.Default, "StartupMonitor", true, System.Windows.Forms.DataSourceUpdateMode.OnPropertyChanged));
             this.EnableStartupMonitorCB.Location = new System.Drawing.Point(180, 6);
             this.EnableStartupMonitorCB.Name = "EnableStartupMonitorCB";
@@ -990,7 +989,7 @@ namespace SystemZERO
             this.EnableStartupMonitorCB.Text = "Enable Startup (Registry and File) Monitor";
             this.EnableStartupMonitorCB.UseCompatibleTextRendering = true;
             this.EnableStartupMonitorCB.UseVisualStyleBackColor = false;
-            this.EnableStartupMonitorCB.CheckedChanged += new System.EventHandler(this.EnableProcessMonitorCB_CheckedChanged);
+            this.EnableStartupMonitorCB.CheckedChanged += new System.EventHandler(this.EnableStartupMonitorCB_CheckedChanged);
             this.AddIgnoreButton.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
             | System.Windows.Forms.AnchorStyles.Right)));
             this.AddIgnoreButton.Image = ((System.Drawing.Image)(resources.GetObject("AddIgnoreButton.Image")));

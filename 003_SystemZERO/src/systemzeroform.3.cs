@@ -114,6 +114,11 @@ namespace SystemZERO
             ToggleProcessProtectionStatus(EnableProcessMonitorCB.Checked);
         }
 
+        private void EnableStartupMonitorCB_CheckedChanged(object sender, EventArgs e)
+        {
+            ToggleStartupProtectionStatus(EnableStartupMonitorCB.Checked);
+        }
+
         private void RefreshListButton_Click(object sender, EventArgs e)
         {
             // Cleared first so a refresh does not duplicate entries.
@@ -122,7 +127,10 @@ namespace SystemZERO
             Process[] processlist = Process.GetProcesses();
             Array.ForEach(processlist, item =>
             {
-                string zname = item.ProcessName + ".exe";
+                string zname;
+                // A process that ends while the list is read has no name left; it is left out.
+                try { zname = item.ProcessName + ".exe"; }
+                catch (InvalidOperationException) { return; }
                 // svchost and Idle are never offered for banning or ending.
                 if (!zname.Equals("svchost.exe", StringComparison.CurrentCultureIgnoreCase) &&
                     !zname.Equals("Idle.exe", StringComparison.CurrentCultureIgnoreCase))

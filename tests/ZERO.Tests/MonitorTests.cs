@@ -161,9 +161,6 @@ namespace ZERO.Tests
                 Assert.StartsWith(panel, front);
             }
 
-            // Showing the window again makes Mono raise Load a second time; the monitors that this
-            // starts are kept stopped, as the test closes only the latest ones.
-            Ui.Run(() => Ui.Call(_form, "ToggleStartupProtectionStatus", false));
             Ui.Fire(_form, "TrayIcon_MouseDown", new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
             Assert.True(Ui.Run(() => _form.Visible));
             Ui.Fire(_form, "TIHideForm_Click");
@@ -486,8 +483,39 @@ namespace ZERO.Tests
 
             AddStartupFile("ZeroAlerted.lnk");
 
-            Ui.WaitFor(() => Application.OpenForms.OfType<Alert>().Any(a => a.Text == "Z.E.R.O. - Startup registrations: 1"));
+            // The alert is raised from a pool thread; it shows on the window thread and closes itself.
+            Ui.WaitFor(() => Application.OpenForms.OfType<Alert>().Any(a => a.Text == "Z.E.R.O. - Startup registrations: 1" && a.Visible));
             Assert.NotEqual("Z.E.R.O. - Startup registrations: 1", Ui.Run(() => C<NotifyIcon>("TrayIcon").BalloonTipTitle));
+            Ui.WaitFor(() => !Application.OpenForms.OfType<Alert>().Any(a => a.Text == "Z.E.R.O. - Startup registrations: 1"), 20000);
+        }
+
+        [Fact]
+        public void UntickingTheStartupBox_StopsTheStartupWatch_AlsoAfterARestart()
+        {
+            Ui.Run(() => C<CheckBox>("EnableStartupMonitorCB").Checked = false);
+
+            Ui.Run(() =>
+            {
+                Assert.False(C<FileSystemWatcher>("FSWatcherPersonal").EnableRaisingEvents);
+                Assert.False(C<RegistryMonitor>("_rmhkcuRun").IsMonitoring);
+                Assert.Equal("Startup Monitor Protection is disabled", C<Label>("StartupStatusLabel").Text);
+            });
+            // The saved setting is bound to the box when the next start creates the window.
+            Ui.Fire(_form, "SystemZEROForm_FormClosing", new FormClosingEventArgs(CloseReason.UserClosing, false));
+            Settings.Reload();
+            var next = Open();
+            try
+            {
+                Ui.Run(() =>
+                {
+                    Assert.False(Ui.Get<CheckBox>(next, "EnableStartupMonitorCB").Checked);
+                    Assert.False(Ui.Get<RegistryMonitor>(next, "_rmhkcuRun").IsMonitoring);
+                });
+            }
+            finally
+            {
+                Close(next);
+            }
         }
 
         [Fact]
@@ -537,6 +565,9 @@ namespace ZERO.Tests
             var next = Open();
             try
             {
+                // Shown from the tray, the window is not initialised again (Mono raises Load again).
+                Ui.Fire(next, "TrayIcon_MouseDown", new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+                System.Threading.Thread.Sleep(2000);
                 Ui.Run(() =>
                 {
                     Assert.Equal(new[] { "zerosaved.exe" }, Ui.Get<ListBox>(next, "BannedProcessesListBox").Items.Cast<string>());
