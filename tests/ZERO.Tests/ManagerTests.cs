@@ -77,16 +77,21 @@ namespace ZERO.Tests
                 .Where(r => !r.IsNewRow && r.Cells.Count > 0).Select(r => r.Cells[0].Value as string).ToArray());
         }
 
-        /// <summary>Opens the HKCU Run tab and selects the row of the named value.</summary>
+        /// <summary>
+        /// Opens the HKCU Run tab and selects the row of the named value, found and selected in one
+        /// step on the window thread, since the grid may be filled anew in between.
+        /// </summary>
         private void Select(string name)
         {
             Ui.Run(() => C<TabControl>("TabControl").SelectedTab = C<TabPage>("HKCURunTab"));
             Ui.Fire(_form, "TabControl_Click");
-            Ui.WaitFor(() => Names("HKCURunGrid").Contains(name));
-            Ui.Run(() =>
+            Ui.WaitFor(() =>
             {
                 var grid = C<DataGridView>("HKCURunGrid");
-                grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().First(r => (r.Cells[0].Value as string) == name).Cells[0];
+                var row = grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => r.Cells.Count > 0 && (r.Cells[0].Value as string) == name);
+                if (row != null)
+                    grid.CurrentCell = row.Cells[0];
+                return row != null;
             });
         }
 
@@ -271,23 +276,13 @@ namespace ZERO.Tests
         {
             using (var manager = Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZEROSystem.exe")) { UseShellExecute = false }))
             {
-                var window = Xdotool("search --sync --onlyvisible --name \"Startup Manager\"").Split('\n')[0];
+                var window = Ui.Output("xdotool", "search --sync --onlyvisible --name \"Startup Manager\"").Split('\n')[0];
                 var exit = Ui.Run(() => C<Button>("ExitButton").Bounds);
                 System.Threading.Thread.Sleep(2000);
 
-                Xdotool("mousemove --window " + window + " " + (exit.X + exit.Width / 2) + " " + (exit.Y + exit.Height / 2) + " click 1");
+                Ui.Output("xdotool", "mousemove --window " + window + " " + (exit.X + exit.Width / 2) + " " + (exit.Y + exit.Height / 2) + " click 1");
 
                 Assert.True(manager.WaitForExit(20000));
-            }
-        }
-
-        private static string Xdotool(string arguments)
-        {
-            using (var xdotool = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
-            {
-                var output = xdotool.StandardOutput.ReadToEnd();
-                Assert.True(xdotool.WaitForExit(30000));
-                return output.Trim();
             }
         }
     }

@@ -635,18 +635,25 @@ namespace ZERO.Tests
         public void StartupManagerButtonAndTrayItem_StartZeroSystem()
         {
             var zero = C<Zero>("_zero");
+            // The startup manager beside this assembly, by the Windows path that Zero builds.
             typeof(Zero).GetField("_startUpManager", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .SetValue(zero, Path.Combine(Ui.RunFolder, "ZEROSystem.exe"));
-            // The recording stand-in takes the startup manager's place, so its start is seen.
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZERO Update.exe"), Path.Combine(Ui.RunFolder, "ZEROSystem.exe"), true);
-            _files.Add(Path.Combine(Ui.RunFolder, "ZEROSystem.exe"));
+                .SetValue(zero, Path.GetDirectoryName(typeof(Zero).Assembly.Location) + "\\ZEROSystem.exe");
             ShowForm();
 
             Ui.Fire(_form, "StartupManagerButton_Click");
             Ui.Fire(_form, "TIZEROSystemManager_Click");
 
-            var expected = "ZEROSystem.exe 0.45 " + zero.RevisedOn.ToShortDateString();
-            Ui.WaitFor(() => Ui.Started().Split('\n').Count(line => line == expected) == 2);
+            var started = "ZEROSystem.exe 0.45 " + zero.RevisedOn.ToShortDateString();
+            try
+            {
+                Ui.WaitFor(() => Ui.Output("xdotool", "search --onlyvisible --name \"Startup Manager \\[\"").Split('\n').Length == 2, 30000);
+                System.Threading.Thread.Sleep(3000);
+                Assert.Equal(2, Ui.Output("pgrep", "-f \"" + started + "\"").Split('\n').Length);
+            }
+            finally
+            {
+                Process.Start("pkill", "-f \"" + started + "\"").WaitForExit();
+            }
         }
 
         [Fact]

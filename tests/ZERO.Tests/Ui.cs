@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -55,13 +56,31 @@ namespace ZERO.Tests
             return _thread.Join(milliseconds);
         }
 
+        /// <summary>
+        /// Waits for the condition, read on the loop thread. A read that meets a collection being
+        /// changed meanwhile counts as not met yet: under Mono, the grids of hidden tabs are bound
+        /// from the worker that filled them.
+        /// </summary>
         public static void WaitFor(Func<bool> condition, int milliseconds = 15000, Func<string> state = null)
         {
             var end = DateTime.Now.AddMilliseconds(milliseconds);
-            while (!Run(condition))
+            while (!Met(condition))
             {
                 Assert.True(DateTime.Now < end, "timed out waiting for the condition" + (state == null ? string.Empty : ": " + Run(state)));
                 Thread.Sleep(100);
+            }
+        }
+
+        private static bool Met(Func<bool> condition)
+        {
+            try
+            {
+                return Run(condition);
+            }
+            catch (Exception ex) when ((ex.InnerException ?? ex) is InvalidOperationException)
+            {
+                // EndInvoke passes the condition's exception on inside a TargetInvocationException.
+                return false;
             }
         }
 
@@ -97,6 +116,17 @@ namespace ZERO.Tests
         {
             var log = Path.Combine(RunFolder, "started.log");
             return File.Exists(log) ? File.ReadAllText(log) : string.Empty;
+        }
+
+        /// <summary>What a command prints, trimmed.</summary>
+        public static string Output(string command, string arguments)
+        {
+            using (var process = Process.Start(new ProcessStartInfo(command, arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                var output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(30000));
+                return output.Trim();
+            }
         }
 
         public static void ForgetStarted()
