@@ -297,6 +297,7 @@ namespace ZEROShared
                                   Right = rightmargin,
                                   Bottom = bottommargin
                               };
+                DwmExtendFrameIntoClientArea(alert.Handle, ref margins);
                 alert.Show();
             }
             catch
@@ -454,9 +455,11 @@ namespace ZEROShared
                                 apptitle + " " +
                                 ver + "<br />" +
                                 "Error report from " + UserName + "</font>";
-                    SmtpClient smtp = new SmtpClient("smtp.ntlworld.com", 25);
-                    smtp.Credentials = new NetworkCredential(string.Empty, string.Empty);
-                    smtp.Send(mail);
+                    using (SmtpClient smtp = new SmtpClient("smtp.ntlworld.com", 25))
+                    {
+                        smtp.Credentials = new NetworkCredential(string.Empty, string.Empty);
+                        smtp.Send(mail);
+                    }
                 }
             }
             finally
@@ -571,9 +574,11 @@ namespace ZEROShared
                     mail.Body = "<strong>" + sb + "</strong>" + "<br /><br />" + "<font color=\"#ff0000\">" +
                                 "Z.E.R.O. System Suite " + zeroApp + " " + ver + "<br />" +
                                 "Error report from " + UserName + "</font>";
-                    SmtpClient smtp = new SmtpClient("smtp.ntlworld.com", 25);
-                    smtp.Credentials = new NetworkCredential(string.Empty, string.Empty);
-                    smtp.Send(mail);
+                    using (SmtpClient smtp = new SmtpClient("smtp.ntlworld.com", 25))
+                    {
+                        smtp.Credentials = new NetworkCredential(string.Empty, string.Empty);
+                        smtp.Send(mail);
+                    }
                 }
             }
             finally
@@ -765,8 +770,8 @@ namespace ZEROShared
             try
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(_UpdateUrl);
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 request.Timeout = 4000;
+                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 using (Stream webStream = response.GetResponseStream())
                 {
                     if (webStream != null)
@@ -787,7 +792,7 @@ namespace ZEROShared
                 response.Close();
                 response.Dispose();
                 request.Abort();
-                return !string.IsNullOrWhiteSpace(newver) && string.CompareOrdinal(newver, _Version) > 0;
+                return !string.IsNullOrWhiteSpace(newver) && new Version(newver) > new Version(_Version);
             }
             catch
             {
