@@ -61,7 +61,7 @@ namespace SystemZERO_WPF
             HKCURunOnceSnapShot = new string[128];
 
         // Extended registry keys
-        private RegistryKey RMHKLMRunOnceExKey      = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\RunOnceExt");
+        private RegistryKey RMHKLMRunOnceExKey      = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\RunOnceEx");
         private RegistryMonitor RMHKLMRunOnceEx     = null;
         private string[] HKLMRunOnceExSnapShot      = new string[128];
 
@@ -97,7 +97,7 @@ namespace SystemZERO_WPF
         private RegistryMonitor RMHKLMPoliciesRun   = null;
         private string[] RMHKLMPoliciesRunSnapShot  = new string[128];
 
-        private RegistryKey RMHKLMUserInitKey       = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\Winlogon\Userinit");
+        private RegistryKey RMHKLMUserInitKey       = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\Winlogon");
         private RegistryMonitor RMHKLMUserInit      = null;
         private string[] RMHKLMUserInitSnapShot     = new string[128];
 
@@ -109,7 +109,7 @@ namespace SystemZERO_WPF
         private RegistryMonitor RMHKLMWow6432NodeRun    = null;
         private string[] RMHKLMWow6432NodeRunKeySnapShot    = new string[128];
 
-        private RegistryKey RMHKLMWow6432NodeRunOnceKey     = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Run");
+        private RegistryKey RMHKLMWow6432NodeRunOnceKey     = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\RunOnce");
         private RegistryMonitor RMHKLMWow6432NodeRunOnce    = null;
         private string[] RMHKLMWow6432NodeRunOnceKeySnapShot    = new string[128];
 
@@ -164,10 +164,9 @@ namespace SystemZERO_WPF
             // Offline, the report is silently dropped, and the caller still shows its own message.
             if (zero.InternetConnected())
             {
-                // The incoming subject text itself is never used; only whether it is null or empty
-                // picks the wording. Empty gives "<date> Crash Report from <user>", anything else
-                // "<date> from <user>".
-                subject = string.IsNullOrEmpty(subject) ? " Crash Report from " : " from ";
+                // Empty gives "<date> Crash Report from <user>", anything else
+                // "<date> <subject> from <user>".
+                subject = string.IsNullOrEmpty(subject) ? " Crash Report from " : " " + subject + " from ";
                 subject = zero.RevisedOn.ToShortDateString() + subject + zero.UserName;
                 zero.ErrorReport("Z.E.R.O. System Suite Startup Monitor", subject, ex);
             }

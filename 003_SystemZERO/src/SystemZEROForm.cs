@@ -105,7 +105,7 @@ namespace SystemZERO
         private readonly RegistryKey RmhklmRunServiceKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\RunService");
         private readonly RegistryKey RmhklmRunServiceOnceKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\RunServiceOnce");
         private readonly RegistryKey RmhklmPoliciesRunKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Policies\Explorer\Run");
-        private readonly RegistryKey RmhklmUserInitKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\Winlogon\Userinit");
+        private readonly RegistryKey RmhklmUserInitKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\Winlogon");
         private readonly RegistryKey RmhkcuWindowsKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\Windows");
         private readonly RegistryKey RmhklmWow6432NodeRunKey = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Run");
         private readonly RegistryKey RmhklmWow6432NodeRunOnceKey = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\RunOnce");

@@ -37,7 +37,7 @@ namespace ZEROSystem
         private static readonly RegistryKey HklmRunServiceKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\RunService");
         private static readonly RegistryKey HklmRunServiceOnceKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\RunServiceOnce");
         private static readonly RegistryKey HklmPoliciesRunKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Policies\Explorer\Run");
-        private static readonly RegistryKey HklmUserInitKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\Winlogon\Userinit");
+        private static readonly RegistryKey HklmUserInitKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\Winlogon");
         private static readonly RegistryKey HkcuWindowsKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\Windows");
         private static readonly RegistryKey HklmWow6432NodeRunKey = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Run");
         private static readonly RegistryKey HklmWow6432NodeRunOnceKey = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\RunOnce");
