@@ -251,8 +251,8 @@ namespace ZEROSystem
             // 100.
             var x = (lParam << 16) >> 16;
             var y = lParam >> 16;
-            PointToClient(new Point(x, y));
-            if (y < _marg.Top)
+            var clientPoint = PointToClient(new Point(x, y));
+            if (clientPoint.Y < _marg.Top)
             {
                 return true;
             }
@@ -564,19 +564,6 @@ namespace ZEROSystem
             {
                 var info = new DirectoryInfo(directoryPath);
                 var fileInfo = info.GetFiles("*.*");
-                var shortcutLocation = string.Empty;
-                if (TabControl.SelectedTab == QuickLaunchTab)
-                {
-                    shortcutLocation = _quickLaunchPath;
-                }
-                if (TabControl.SelectedTab == StartupUserTab)
-                {
-                    shortcutLocation = _userStartup;
-                }
-                if (TabControl.SelectedTab == StartupCommonTab)
-                {
-                    shortcutLocation = _allUsersStartup;
-                }
                 foreach (var item in fileInfo.Where(item => item != null).Where(item => item.Name != "desktop.ini"))
                 {
                     var dataRow = myTable.NewRow();
@@ -584,7 +571,7 @@ namespace ZEROSystem
                     dataRow["Path"] = item.FullName;
                     if (Environment.OSVersion.Version.Major == 6)
                     {
-                        var tempFolderLocation = shortcutLocation + "\\" + item.Name;
+                        var tempFolderLocation = directoryPath + "\\" + item.Name;
                         var shell = (IWshRuntimeLibrary.WshShell)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("72C24DD5-D70A-438B-8A42-98424B88AFB8")));
                         // ReSharper disable once SuspiciousTypeConversion.Global
                         var shortcut = shell.CreateShortcut(tempFolderLocation) as IWshRuntimeLibrary.IWshShortcut;
@@ -653,11 +640,13 @@ namespace ZEROSystem
         }
         /// <summary>
         /// With bStop true, the selected service is stopped only when CanStop. Otherwise it is
-        /// started unless its status cell reads "Started" or "Pending Start". The grid is reloaded
-        /// afterwards in both cases so it shows the new status.
+        /// started unless its status cell reads "Running" or "StartPending". The grid is reloaded
+        /// afterwards in both cases so it shows the new status. Without a selected service (none
+        /// listed yet) nothing is done.
         /// </summary>
         private void ProcessRequest(bool bStop)
         {
+            if (ServicesGrid.CurrentCell == null) return;
             ServiceController aServiceController;
             if (txtServer.Text.Length == 0 || txtServer.Text.Equals("Local"))
             {
@@ -686,7 +675,7 @@ namespace ZEROSystem
                     }
                 }
             }
-            else if (ServicesGrid["Status", CurrentRow(ServicesGrid)].ToString() != @"Started" && ServicesGrid["Status", CurrentRow(ServicesGrid)].ToString() != @"Pending Start")
+            else if (ServicesGrid["Status", CurrentRow(ServicesGrid)].Value.ToString() != @"Running" && ServicesGrid["Status", CurrentRow(ServicesGrid)].Value.ToString() != @"StartPending")
             {
                 try
                 {
@@ -702,6 +691,7 @@ namespace ZEROSystem
                     aServiceController.Dispose();
                 }
             }
+            aServiceController.Dispose();
             DisplayServices();
         }
         private void ExitButton_Click(object sender, EventArgs e)
@@ -999,7 +989,7 @@ namespace ZEROSystem
                 // read on the next line.
                 QuickLaunchGrid.DataSource = DirectoryToGrid("QuickLaunchFolder", _quickLaunchPath, QuickLaunchTab);
                 _gridInView = QuickLaunchGrid;
-                _shortcutInView = _gridInView.Rows[0].Cells[CellName].Value != null ? _gridInView.SelectedCells[CellPath].Value.ToString() : null;
+                _shortcutInView = _gridInView.Rows.Count > 0 && _gridInView.Rows[0].Cells[CellName].Value != null ? _gridInView.SelectedCells[CellPath].Value.ToString() : null;
             }
             if (TabControl.SelectedTab == HKLMWow6432NodeRunTab)
             {
@@ -1014,6 +1004,14 @@ namespace ZEROSystem
                 Task.Run(() => InvokeGrid(HKLMWow6432NodeRunOnceGrid, RegToGrid("HKLMWow6432NodeRunOnceTable", HklmWow6432NodeRunOnceKey, HKLMWow6432NodeRunOnceTab)));
                 _keyInView = HklmWow6432NodeRunOnceKey;
                 _gridInView = HKLMWow6432NodeRunOnceGrid;
+            }
+            if (TabControl.SelectedTab == WindowsServiceTab)
+            {
+                _gridInView = ServicesGrid;
+            }
+            if (TabControl.SelectedTab == ProcessesTab)
+            {
+                _gridInView = ProcessGrid;
             }
             // Refreshes the context menu texts and enabled state for the new view.
             Grid_Click(sender, e);

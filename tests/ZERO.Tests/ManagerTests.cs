@@ -269,6 +269,9 @@ namespace ZERO.Tests
             Mail.Send(() => Ui.Fire(_form, "BtnOk_Click"), "DisplayServices");
 
             Assert.True(Ui.Run(() => C<ContextMenuStrip>("ServicePopup").Enabled));
+            // With no service listed, Start and Stop have nothing to act on.
+            Ui.Fire(_form, "StartButton_Click");
+            Ui.Fire(_form, "StopButton_Click");
         }
 
         [Fact]
