@@ -247,17 +247,17 @@ namespace SystemZERO
         var ignored =
           Settings.Default.Ignored.Cast<string>().ToList();
 
-        Parallel.ForEach(ignored, item => IgnoredItemsLB.Items.Add(item));
+        ignored.ForEach(item => IgnoredItemsLB.Items.Add(item));
 
         var banned =
          Settings.Default.Banned.Cast<string>().ToList();
 
-        Parallel.ForEach(banned, item => BannedProcessesListBox.Items.Add(item));
+        banned.ForEach(item => BannedProcessesListBox.Items.Add(item));
 
         var optimise =
           Settings.Default.Optimise.Cast<string>().ToList();
 
-        Parallel.ForEach(optimise, item => OptimiseProcessesListBox.Items.Add(item));
+        optimise.ForEach(item => OptimiseProcessesListBox.Items.Add(item));
 
         // The process kill timer follows the checkbox, but the optimiser timer follows the saved
         // setting.
@@ -524,7 +524,7 @@ namespace SystemZERO
 
         // Sets _curSubKey and _curRegKey before the tests below, because IsExist and DoesExist
         // read those fields rather than taking parameters.
-        Parallel.ForEach(typedNames, newKey =>
+        typedNames.ForEach(newKey =>
         {
           //when the new key is found the subkey name is assigned to _curSubKey
           _curSubKey = newKey;
@@ -572,7 +572,7 @@ namespace SystemZERO
               try
               {
                 // ReSharper disable once AssignNullToNotNullAttribute
-                var item = BannedProcessesListBox.Items[i].ToString().EndsWith(".exe") ? BannedProcessesListBox.Items[i].ToString().Remove(BannedProcessesListBox.Items[i].ToString().Length - 4) : BannedProcessesListBox.Items[i].ToString();
+                var item = BannedProcessesListBox.Items[i].ToString().EndsWith(".exe", StringComparison.OrdinalIgnoreCase) ? BannedProcessesListBox.Items[i].ToString().Remove(BannedProcessesListBox.Items[i].ToString().Length - 4) : BannedProcessesListBox.Items[i].ToString();
 
                 // Returns an empty array when nothing matches, so no process is killed.
                 var processes = Process.GetProcessesByName(item);
@@ -625,7 +625,7 @@ namespace SystemZERO
         BeginInvoke(new AddItemDelegate(AddItem), new object[] { entryName, entryPath, registryEntryType });
         return;
       }
-      if (!String.IsNullOrWhiteSpace(entryName) && !String.IsNullOrWhiteSpace(entryPath) && IgnoredItemsLB.FindString(entryName) < 0)
+      if (!String.IsNullOrWhiteSpace(entryName) && !String.IsNullOrWhiteSpace(entryPath) && IgnoredItemsLB.FindStringExact(entryName) < 0)
       {
         try
         {
@@ -634,7 +634,7 @@ namespace SystemZERO
           {
             // Only the HKCU and HKLM RunOnce keys get the "run once" note. Every other registry
             // key gets the "every time" note.
-            entryType = (entryPath == RmhkcuRunOnceKey.ToString() || entryPath == RmlmRunOnceKey.ToString()) ? " (Info: Will only ever run once; better to leave as ticked!)" : " (Info: Will run on startup every time; your choice to keep it or not!)";
+            entryType = (entryPath == RmhkcuRunOnceKey?.ToString() || entryPath == RmlmRunOnceKey?.ToString()) ? " (Info: Will only ever run once; better to leave as ticked!)" : " (Info: Will run on startup every time; your choice to keep it or not!)";
           }
           else
           {
@@ -743,15 +743,15 @@ namespace SystemZERO
       try
       {
         // The tray shows the error icon while the report is sent. The finally block restores the
-        // normal icons even if sending throws.
-        TrayIcon.Icon = _errorIcon;
+        // icon of the startup monitor's state even if sending throws. The icon changes on the UI
+        // thread; the report is sent from the calling thread.
+        BeginInvoke((MethodInvoker)(() => TrayIcon.Icon = _errorIcon));
 
         _zero.ErrorReport("Z.E.R.O. System Suite Startup Monitor", subject, ex);
       }
       finally
       {
-        ZEROSystemImage.Image = _shieldOk;
-        TrayIcon.Icon = _zeroIcon;
+        BeginInvoke((MethodInvoker)(() => TrayIcon.Icon = EnableStartupMonitorCB.Checked ? _zeroIcon : _errorIcon));
       }
     }
 

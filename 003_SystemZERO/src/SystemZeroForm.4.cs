@@ -142,9 +142,7 @@ namespace SystemZERO
             MethodInvoker showUpdate = () =>
             {
                 TIWebsiteUpdate.Enabled = true;
-                // The product name is read from the tray icon's current balloon title, which
-                // BalloonTip replaces with each alert's title.
-                CopyrightLinkLabel.Text = String.Format("{0} v {1} is now available for download (Click here).", TrayIcon.BalloonTipTitle, newver);
+                CopyrightLinkLabel.Text = String.Format("{0} v {1} is now available for download (Click here).", _zero.SoftwareTitle, newver);
                 UpdateButton.Text = "Click here to download v" + newver;
                 UpdateButton.Visible = true;
             };
@@ -325,10 +323,10 @@ namespace SystemZERO
                     taskProcess.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
                     taskProcess.Start();
                 }
-                catch
+                catch (Exception ex)
                 {
-                    //something went wrong, close task manager
-                    taskProcess.Kill();
+                    //something went wrong: the task manager did not start, so it is reported
+                    Task.Run(() => ErrorReport("Error report for TaskManagerButton_Click() of Z.E.R.O. System Suite Startup Monitor", ex));
                 }
             }
         }

@@ -150,7 +150,7 @@ namespace SystemZERO
                     MessageBoxIcon.Question);
                 if (notQuestion == DialogResult.Yes)
                 {
-                    Parallel.ForEach(OpenDialogue.FileNames.Cast<string>(), filename =>
+                    OpenDialogue.FileNames.Cast<string>().ToList().ForEach(filename =>
                     {
                         // Skips empty file names returned by the dialog.
                         if (filename.Length > 0)
@@ -307,20 +307,12 @@ namespace SystemZERO
 
         private void ApplyChangesButton_Click(object sender, EventArgs e)
         {
-            try
-            {
-                // Stops the threat check so the tray icon stops alternating while changes are
-                // applied.
-                ThreatCheck.Enabled = false;
-                ZEROSystemImage.Image = _shieldOk;
-                TrayIcon.Icon = _zeroIcon;
-                Icon = TrayIcon.Icon;
-            }
-            finally
-            {
-                TrayIcon.Icon.Dispose();
-                Icon.Dispose();
-            }
+            // Stops the threat check so the tray icon stops alternating while changes are
+            // applied.
+            ThreatCheck.Enabled = false;
+            ZEROSystemImage.Image = _shieldOk;
+            TrayIcon.Icon = _zeroIcon;
+            Icon = TrayIcon.Icon;
             // Unchecked items are the ones the user chose to remove. Checked items are kept.
             for (int i = 0; i < StartupItemsCLB.Items.Count; i++)
             {
@@ -412,7 +404,7 @@ namespace SystemZERO
                 }
                 if (RmhkcuRunServicesOnceKey != null)
                 {
-                    RegistryAddition(RmhkcuRunServicesOnceKey, _rmhkcuRunServicesSnapShot);
+                    RegistryAddition(RmhkcuRunServicesOnceKey, _rmhkcuRunServicesOnceSnapShot);
                 }
                 if (RmhkcuPoliciesRunKey != null)
                 {
@@ -424,7 +416,7 @@ namespace SystemZERO
                 }
                 if (RmhklmRunServicesOnceKey != null)
                 {
-                    RegistryAddition(RmhklmRunServiceOnceKey, _rmhklmRunServicesOnceSnapShot);
+                    RegistryAddition(RmhklmRunServicesOnceKey, _rmhklmRunServicesOnceSnapShot);
                 }
                 if (RmhklmRunServiceKey != null)
                 {
@@ -485,58 +477,50 @@ namespace SystemZERO
         {
             try
             {
-                try
+                // Shield image by pending count: none shows OK, one shows info, two or more
+                // show cancel.
+                switch (StartupItemsCLB.Items.Count)
                 {
-                    // Shield image by pending count: none shows OK, one shows info, two or more
-                    // show cancel.
-                    switch (StartupItemsCLB.Items.Count)
+                    case 0:
+                        ZEROSystemImage.Image = _shieldOk;
+                        break;
+                    case 1:
+                        ZEROSystemImage.Image = _shieldInfo;
+                        break;
+                    default:
+                        ZEROSystemImage.Image = _shieldCancel;
+                        break;
+                }
+                if (StartupItemsCLB.Items.Count > 0)
+                {
+                    // Swaps between the two icons on each tick, so the tray icon blinks while
+                    // any startup change is pending.
+                    if (_origTrayImg)
                     {
-                        case 0:
-                            ZEROSystemImage.Image = _shieldOk;
-                            break;
-                        case 1:
-                            ZEROSystemImage.Image = _shieldInfo;
-                            break;
-                        default:
-                            ZEROSystemImage.Image = _shieldCancel;
-                            break;
-                    }
-                    if (StartupItemsCLB.Items.Count > 0)
-                    {
-                        // Swaps between the two icons on each tick, so the tray icon blinks while
-                        // any startup change is pending.
-                        if (_origTrayImg)
-                        {
-                            TrayIcon.Icon = _shieldIcon;
-                            _origTrayImg = false;
-                        }
-                        else
-                        {
-                            TrayIcon.Icon = _zeroIcon;
-                            _origTrayImg = true;
-                        }
-                        Icon = TrayIcon.Icon;
+                        TrayIcon.Icon = _shieldIcon;
+                        _origTrayImg = false;
                     }
                     else
                     {
-                        // With nothing pending the icon is reset to the normal one, ending any
-                        // blink.
                         TrayIcon.Icon = _zeroIcon;
-                        Icon = TrayIcon.Icon;
+                        _origTrayImg = true;
                     }
+                    Icon = TrayIcon.Icon;
                 }
-                catch (Exception ex)
+                else
                 {
-                    Task.Run(() =>
-                    {
-                        ErrorReport(@"Crash Report from ZERO System Monitor: ThreatCheck", ex);
-                    });
+                    // With nothing pending the icon is reset to the normal one, ending any
+                    // blink.
+                    TrayIcon.Icon = _zeroIcon;
+                    Icon = TrayIcon.Icon;
                 }
             }
-            finally
+            catch (Exception ex)
             {
-                TrayIcon.Icon.Dispose();
-                Icon.Dispose();
+                Task.Run(() =>
+                {
+                    ErrorReport(@"Crash Report from ZERO System Monitor: ThreatCheck", ex);
+                });
             }
         }
 
@@ -666,7 +650,7 @@ namespace SystemZERO
                 {
                     TIEndProcess.Text = @"End Process """ + ActiveProcessCLB.SelectedItem + @"""";
                     TIEndProcess.ToolTipText = TIEndProcess.Text;
-                    TIBanProcess.Text = @"End Process """ + ActiveProcessCLB.SelectedItem + @"""";
+                    TIBanProcess.Text = @"Ban Process """ + ActiveProcessCLB.SelectedItem + @"""";
                     TIBanProcess.ToolTipText = TIBanProcess.Text;
                 }
                 else
@@ -727,19 +711,19 @@ namespace SystemZERO
                 SystemZERO.Properties.Settings.Default.ProcessOptimiser = ProcessOptimiseTimer.Enabled;
                 SystemZERO.Properties.Settings.Default.Transparency = TITransparency.Checked;
                 SystemZERO.Properties.Settings.Default.Ignored.Clear();
-                Parallel.ForEach(IgnoredItemsLB.Items.Cast<string>(),
+                IgnoredItemsLB.Items.Cast<string>().ToList().ForEach(
                                     item =>
                                     {
                                         SystemZERO.Properties.Settings.Default.Ignored.Add(item);
                                     });
                 SystemZERO.Properties.Settings.Default.Banned.Clear();
-                Parallel.ForEach(BannedProcessesListBox.Items.Cast<string>(),
+                BannedProcessesListBox.Items.Cast<string>().ToList().ForEach(
                                     item =>
                                     {
                                         SystemZERO.Properties.Settings.Default.Banned.Add(item);
                                     });
                 SystemZERO.Properties.Settings.Default.Optimise.Clear();
-                Parallel.ForEach(OptimiseProcessesListBox.Items.Cast<string>(),
+                OptimiseProcessesListBox.Items.Cast<string>().ToList().ForEach(
                                     item =>
                                     {
                                         SystemZERO.Properties.Settings.Default.Optimise.Add(item);

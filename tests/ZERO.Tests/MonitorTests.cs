@@ -39,7 +39,8 @@ namespace ZERO.Tests
             foreach (var file in _files)
                 File.Delete(file);
             using (var run = Registry.CurrentUser.OpenSubKey(RunKey, true))
-                run.DeleteValue("ZeroProbeValue", false);
+                foreach (var name in run.GetValueNames().Where(n => n.StartsWith("ZeroProbeValue")))
+                    run.DeleteValue(name);
             Close(_form);
         }
 
@@ -193,6 +194,24 @@ namespace ZERO.Tests
         }
 
         [Fact]
+        public void NewValuesInTheRunKey_AreEachListedOnce_AlsoWithoutAMachineRunOnceKey()
+        {
+            typeof(SystemZeroForm).GetField("RmlmRunOnceKey", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(_form, null);
+            var names = Enumerable.Range(0, 100).Select(i => "ZeroProbeValue" + i.ToString("D2")).ToList();
+
+            foreach (var batch in new[] { names.Take(50), names.Skip(50) })
+            {
+                using (var run = Registry.CurrentUser.OpenSubKey(RunKey, true))
+                    foreach (var name in batch)
+                        run.SetValue(name, "/bin/true");
+                Ui.WaitFor(() => Items("StartupItemsCLB").Count >= names.IndexOf(batch.Last()) + 1);
+            }
+            System.Threading.Thread.Sleep(1500);
+
+            Assert.Equal(names, Items("StartupItemsCLB").Select(i => i.Substring(0, i.IndexOf(' '))).OrderBy(n => n));
+        }
+
+        [Fact]
         public void Apply_DeletesTheUntickedEntries_KeepsTheTickedOnes_AndEmptiesTheList()
         {
             var file = AddStartupFile("ZeroKept.lnk");
@@ -237,11 +256,12 @@ namespace ZERO.Tests
             Ui.Fire(_form, "ApplyChangesButton_Click");
             File.Delete(file);
             File.WriteAllText(file, "again");
-            AddStartupFile("ZeroNoticed.lnk");
+            // A name that only begins like an ignored one is not ignored.
+            AddStartupFile("ZeroIgnored");
 
             Assert.Equal(new[] { "ZeroIgnored.lnk" }, Items("IgnoredItemsLB"));
             Ui.WaitFor(() => Items("StartupItemsCLB").Count == 1);
-            Assert.StartsWith("ZeroNoticed.lnk", Items("StartupItemsCLB")[0]);
+            Assert.StartsWith("ZeroIgnored (Info", Items("StartupItemsCLB")[0]);
         }
 
         [Fact]
@@ -268,6 +288,33 @@ namespace ZERO.Tests
             Assert.Equal(new[] { "Ban Process By Filename", "Process monitor is disabled" }, Ui.Captions);
             Assert.True(Ui.Run(() => C<Timer>("TerminateProcessTimer").Enabled));
             Assert.True(probe.WaitForExit(15000));
+        }
+
+        [Fact]
+        public void BanByBrowsedFiles_BansEachSelectedFileInTurn()
+        {
+            var files = Enumerable.Range(0, 40).Select(i => Path.Combine(Ui.RunFolder, "zerobrowsed" + i.ToString("D2") + ".exe")).ToList();
+            files.ForEach(file => { File.WriteAllText(file, string.Empty); _files.Add(file); });
+            // Mono's file dialogue: the names typed into its file name box, then Open.
+            var dialogue = C<System.Windows.Forms.FileDialog>("OpenDialogue");
+            Func<string, object> part = name => typeof(System.Windows.Forms.FileDialog).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(dialogue);
+            Ui.FillDialog = form =>
+            {
+                ((ComboBox)part("fileNameComboBox")).Text = string.Join(" ", files.Select(f => "\"" + f + "\""));
+                ((Button)part("openSaveButton")).PerformClick();
+            };
+            try
+            {
+                Ui.Fire(_form, "BrowseButton_Click");
+            }
+            finally
+            {
+                Ui.FillDialog = null;
+            }
+
+            // Under Mono the dialogue gives '/' paths, which are kept whole.
+            Assert.Equal(files, Items("BannedProcessesListBox"));
+            Assert.Equal(new[] { "Ban File(s)/Process(es)?", "Process monitor is disabled", "Ban File(s)/{Process(es)?" }, Ui.Captions);
         }
 
         [Fact]
@@ -343,12 +390,27 @@ namespace ZERO.Tests
             Assert.DoesNotContain("svchost.exe", Items("ActiveProcessCLB"));
 
             Ui.Run(() => C<CheckedListBox>("ActiveProcessCLB").SelectedIndex = Items("ActiveProcessCLB").IndexOf(probe.ProcessName + ".exe"));
+            Ui.Fire(_form, "ActiveProcessPopup_Opening", new CancelEventArgs());
+            Assert.Equal("Ban Process \"" + probe.ProcessName + ".exe\"", Ui.Run(() => C<ToolStripMenuItem>("TIBanProcess").Text));
             Ui.Fire(_form, "TIEndProcess_Click");
             Assert.True(probe.WaitForExit(10000));
 
             Ui.Fire(_form, "TaskManagerButton_Click");
             Ui.Fire(_form, "TITaskManager_Click");
             Ui.WaitFor(() => Ui.Started().Split('\n').Count(line => line == "taskmgr.exe") == 2);
+
+            // Where it cannot be started, the failure is reported, and the tray icon comes back.
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", "/usr/bin:/bin");
+            try
+            {
+                Mail.Send(() => Ui.Fire(_form, "TaskManagerButton_Click"), "TaskManagerButton_Click");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+            Ui.WaitFor(() => C<NotifyIcon>("TrayIcon").Icon == C<System.Drawing.Icon>("_zeroIcon"));
         }
 
         [Fact]
@@ -393,6 +455,12 @@ namespace ZERO.Tests
                 Assert.False(C<Timer>("ProcessOptimiseTimer").Enabled);
                 Assert.StartsWith("Process optimiser has been disabled", C<Label>("MessageLabel").Text);
             });
+
+            // The fix link and the tray item switch it from a worker.
+            Ui.Fire(_form, "OptimiseStatusFixLL_LinkClicked");
+            Ui.WaitFor(() => C<Timer>("ProcessOptimiseTimer").Enabled && C<Label>("OptimiseStatusLabel").Text == "Programme Optimiser is enabled");
+            Ui.Fire(_form, "TIEnabledOptimiser_Click");
+            Ui.WaitFor(() => !C<Timer>("ProcessOptimiseTimer").Enabled && C<ToolStripMenuItem>("TIEnabledOptimiser").Text == "Enable Programme Optimiser");
         }
 
         [Fact]
@@ -552,10 +620,12 @@ namespace ZERO.Tests
         [Fact]
         public void Settings_AreSavedOnClose_AndRestoredOnTheNextStart()
         {
+            var banned = Enumerable.Range(0, 500).Select(i => "zerosaved" + i.ToString("D3") + ".exe").ToList();
+            var ignored = Enumerable.Range(0, 60).Select(i => "ZeroSavedIgnore" + i.ToString("D2")).ToList();
             Ui.Run(() =>
             {
-                Ui.Call(_form, "BanProcess", "zerosaved.exe", false);
-                C<ListBox>("IgnoredItemsLB").Items.Add("ZeroSavedIgnore");
+                banned.ForEach(name => Ui.Call(_form, "BanProcess", name, false));
+                ignored.ForEach(name => C<ListBox>("IgnoredItemsLB").Items.Add(name));
                 C<CheckBox>("AlertCB").Checked = true;
                 C<CheckBox>("HideExitCB").Checked = false;
             });
@@ -570,8 +640,8 @@ namespace ZERO.Tests
                 System.Threading.Thread.Sleep(2000);
                 Ui.Run(() =>
                 {
-                    Assert.Equal(new[] { "zerosaved.exe" }, Ui.Get<ListBox>(next, "BannedProcessesListBox").Items.Cast<string>());
-                    Assert.Equal(new[] { "ZeroSavedIgnore" }, Ui.Get<ListBox>(next, "IgnoredItemsLB").Items.Cast<string>());
+                    Assert.Equal(banned, Ui.Get<ListBox>(next, "BannedProcessesListBox").Items.Cast<string>());
+                    Assert.Equal(ignored, Ui.Get<ListBox>(next, "IgnoredItemsLB").Items.Cast<string>());
                     Assert.True(Ui.Get<CheckBox>(next, "AlertCB").Checked);
                     Assert.False(Ui.Get<CheckBox>(next, "HideExitCB").Checked);
                 });
