@@ -740,18 +740,20 @@ namespace SystemZERO
       // Report from <user>".
       subject = " (Revised: " + _zero.RevisedOn.ToShortDateString() + ") " + subject;
 
+      // The icon changes on the UI thread; the report is sent from the calling thread.
+      MethodInvoker showError = () => TrayIcon.Icon = _errorIcon;
+      MethodInvoker showState = () => TrayIcon.Icon = EnableStartupMonitorCB.Checked ? _zeroIcon : _errorIcon;
       try
       {
         // The tray shows the error icon while the report is sent. The finally block restores the
-        // icon of the startup monitor's state even if sending throws. The icon changes on the UI
-        // thread; the report is sent from the calling thread.
-        BeginInvoke((MethodInvoker)(() => TrayIcon.Icon = _errorIcon));
+        // icon of the startup monitor's state even if sending throws.
+        if (InvokeRequired) BeginInvoke(showError); else showError();
 
         _zero.ErrorReport("Z.E.R.O. System Suite Startup Monitor", subject, ex);
       }
       finally
       {
-        BeginInvoke((MethodInvoker)(() => TrayIcon.Icon = EnableStartupMonitorCB.Checked ? _zeroIcon : _errorIcon));
+        if (InvokeRequired) BeginInvoke(showState); else showState();
       }
     }
 
