@@ -9,30 +9,28 @@ namespace ZEROCleanup {
         [System.STAThreadAttribute()]
         public static void Main() {
             string homeDrive = Environment.ExpandEnvironmentVariables("%HOMEDRIVE%");
-            string file;
             // HOMEPATH carries no drive letter, so homeDrive is prepended at every use; the
             // trailing backslash lets file names be appended directly.
-            string filepath = Environment.ExpandEnvironmentVariables("%HOMEPATH%") + "\\AppData\\Local\\Lena_Varga\\";
+            string settingsFolder = Environment.ExpandEnvironmentVariables("%HOMEPATH%") + "\\AppData\\Local\\Lena_Varga\\";
             
             string username = Environment.ExpandEnvironmentVariables("%USERNAME%");
-            file = (homeDrive + (filepath + (username + "_Banned_List_Monitor.zero")));
-            string blacklistconf;
-            blacklistconf = (homeDrive + (filepath + (username + "_Ignored_List_Monitor.zero")));
+            string bannedList = homeDrive + settingsFolder + username + "_Banned_List_Monitor.zero";
+            string ignoredList = homeDrive + settingsFolder + username + "_Ignored_List_Monitor.zero";
             Console.WriteLine("Z.E.R.O. System Cleanup v0.3 by Lena Varga");
             Console.WriteLine("===========================================");
             Console.WriteLine("");
             
-            if (File.Exists(file)) {
-                File.Delete(file);
-                Console.WriteLine("\"" + file + "\" has been deleted!");
+            if (File.Exists(bannedList)) {
+                File.Delete(bannedList);
+                Console.WriteLine("\"" + bannedList + "\" has been deleted!");
             }
             else {
                 Console.WriteLine("The banned settings have been cleared!");
             }
             
-            if (File.Exists(blacklistconf)) {
-                File.Delete(blacklistconf);
-                Console.WriteLine("\"" + blacklistconf + "\" has been deleted!");
+            if (File.Exists(ignoredList)) {
+                File.Delete(ignoredList);
+                Console.WriteLine("\"" + ignoredList + "\" has been deleted!");
             }
             else {
                 Console.WriteLine("The ignored settings have been cleared!");
@@ -40,9 +38,9 @@ namespace ZEROCleanup {
             
             // The recursive delete also removes anything left in the folder, so this runs after
             // the two named files have been handled.
-            if (Directory.Exists((homeDrive + filepath))) {
-                Directory.Delete((homeDrive + filepath), true);
-                Console.WriteLine("The directory \"" + (homeDrive + filepath) + "\" has been deleted!");
+            if (Directory.Exists(homeDrive + settingsFolder)) {
+                Directory.Delete(homeDrive + settingsFolder, true);
+                Console.WriteLine("The directory \"" + (homeDrive + settingsFolder) + "\" has been deleted!");
             }
             else {
                 Console.WriteLine("The zero system directory has been removed!");
@@ -53,7 +51,7 @@ namespace ZEROCleanup {
             string[] commands = Environment.GetCommandLineArgs();
             // Element 0 is the program path, so the first user argument is at index 1; the length
             // check guards that index. The comparison is case-sensitive, so "Silent" still waits.
-            if (commands.Length < 2 || (Operators.CompareString(commands[1], "silent", false) != 0)) {
+            if (commands.Length < 2 || commands[1] != "silent") {
                 // Console input is line-buffered, so this returns only after Enter.
                 Console.Read();
             }
