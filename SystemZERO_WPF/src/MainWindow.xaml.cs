@@ -14,7 +14,7 @@ using RegistryUtils;
 namespace SystemZERO_WPF
 {
     /// <summary>
-    /// Interaction logic for systemzerowpf.xaml
+    /// Interaction logic for MainWindow.xaml
     /// </summary>
     public partial class MainWindow : Window
     {
