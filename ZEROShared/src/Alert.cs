@@ -29,7 +29,7 @@ namespace ZEROShared
             StartPosition = FormStartPosition.Manual;
             Size = new Size(320, 110);
             Icons.ImageSize = new Size(48, 48);
-            // Blank placeholders in the order of Zero.CheckShield.
+            // Blank placeholders in the order of Zero.PictureIndex.
             foreach (var key in new[] { "ok", "error", "warning", "help", "newversion", "user" })
             {
                 Icons.Images.Add(key, new Bitmap(48, 48));

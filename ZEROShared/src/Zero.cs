@@ -245,7 +245,7 @@ namespace ZEROShared
                 alert.Text = title;
                 alert.TextLabel.Text = text;
                 alert.Clock.Interval = timeout;
-                alert.IconPB.Image = alert.Icons.Images[CheckShield(picture)];
+                alert.IconPB.Image = alert.Icons.Images[PictureIndex(picture)];
                 alert.Show();
             }
             catch
@@ -265,7 +265,7 @@ namespace ZEROShared
                 alert.Text = title;
                 alert.TextLabel.Text = text;
                 alert.Clock.Interval = timeout;
-                alert.IconPB.Image = alert.Icons.Images[CheckShield(picture)];
+                alert.IconPB.Image = alert.Icons.Images[PictureIndex(picture)];
                 alert.Play(
                            playsdefaultsound
                                ? @"C:\Windows\Media\Vista_MSNMSGR_NewAlert.wav"
@@ -289,7 +289,7 @@ namespace ZEROShared
                 alert.Text = title;
                 alert.TextLabel.Text = text;
                 alert.Clock.Interval = timeout;
-                alert.IconPB.Image = alert.Icons.Images[CheckShield(picture)];
+                alert.IconPB.Image = alert.Icons.Images[PictureIndex(picture)];
                 var margins = new Margins
                               {
                                   Top = topmargin,
@@ -306,7 +306,7 @@ namespace ZEROShared
             }
         }
 
-        private int CheckShield(string picture)
+        private int PictureIndex(string picture)
         {
             switch (picture)
             {
