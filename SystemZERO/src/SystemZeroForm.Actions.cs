@@ -67,11 +67,11 @@ namespace SystemZERO
             // Only names ending in ".exe" are accepted. The check is case-sensitive.
             if (ProcessTextEdit.Text.EndsWith(".exe"))
             {
-                DialogResult notQuestion = MessageBox.Show(@"Are you sure you want to ban this process?",
+                DialogResult answer = MessageBox.Show(@"Are you sure you want to ban this process?",
                     @"Ban Process By Filename",
                     MessageBoxButtons.YesNo,
                     MessageBoxIcon.Question);
-                if (notQuestion == DialogResult.Yes)
+                if (answer == DialogResult.Yes)
                 {
                     BanProcess(ProcessTextEdit.Text, true);
                     ProcessTextEdit.ResetText();
@@ -88,20 +88,20 @@ namespace SystemZERO
 
         private void BanListButton_Click(object sender, EventArgs e)
         {
-            int countc = 0;
+            int bannedCount = 0;
             // Walks by index so that unchecking item i inside the loop does not disturb the
             // positions still to be visited.
             for (int i = 0; i <= (ActiveProcessCLB.Items.Count - 1); i++)
             {
                 if (ActiveProcessCLB.GetItemCheckState(i) == CheckState.Checked)
                 {
-                    countc++;
-                    // asknot is true only for the last checked item, because each item is
+                    bannedCount++;
+                    // askToEnable is true only for the last checked item, because each item is
                     // unchecked after it is banned and CheckedIndices shrinks. With 3 checked
-                    // items: countc 1 vs 3, then 2 vs 2, then 3 vs 1. So only the third ban offers
-                    // to enable the process monitor, and the user gets at most one prompt per
-                    // batch.
-                    BanProcess(ActiveProcessCLB.Items[i].ToString(), (countc > ActiveProcessCLB.CheckedIndices.Count));
+                    // items: bannedCount 1 vs 3, then 2 vs 2, then 3 vs 1. So only the third ban
+                    // offers to enable the process monitor, and the user gets at most one prompt
+                    // per batch.
+                    BanProcess(ActiveProcessCLB.Items[i].ToString(), (bannedCount > ActiveProcessCLB.CheckedIndices.Count));
                     ActiveProcessCLB.SetItemChecked(i, false);
                 }
             }
@@ -127,15 +127,15 @@ namespace SystemZERO
             Process[] processlist = Process.GetProcesses();
             Array.ForEach(processlist, item =>
             {
-                string zname;
+                string name;
                 // A process that ends while the list is read has no name left; it is left out.
-                try { zname = item.ProcessName + ".exe"; }
+                try { name = item.ProcessName + ".exe"; }
                 catch (InvalidOperationException) { return; }
                 // svchost and Idle are never offered for banning or ending.
-                if (!zname.Equals("svchost.exe", StringComparison.CurrentCultureIgnoreCase) &&
-                    !zname.Equals("Idle.exe", StringComparison.CurrentCultureIgnoreCase))
+                if (!name.Equals("svchost.exe", StringComparison.CurrentCultureIgnoreCase) &&
+                    !name.Equals("Idle.exe", StringComparison.CurrentCultureIgnoreCase))
                 {
-                    ActiveProcessCLB.Items.Add(zname, false);
+                    ActiveProcessCLB.Items.Add(name, false);
                 }
             });
         }
@@ -144,11 +144,11 @@ namespace SystemZERO
         {
             if (OpenDialogue.ShowDialog() != DialogResult.Cancel)
             {
-                DialogResult notQuestion = MessageBox.Show(@"Are you sure want to ban all the selected files?",
+                DialogResult answer = MessageBox.Show(@"Are you sure want to ban all the selected files?",
                     @"Ban File(s)/Process(es)?",
                     MessageBoxButtons.YesNo,
                     MessageBoxIcon.Question);
-                if (notQuestion == DialogResult.Yes)
+                if (answer == DialogResult.Yes)
                 {
                     OpenDialogue.FileNames.Cast<string>().ToList().ForEach(filename =>
                     {
@@ -166,7 +166,7 @@ namespace SystemZERO
             }
         }
 
-        private void BanProcess(string processName, bool asknot)
+        private void BanProcess(string processName, bool askToEnable)
         {
             try
             {
@@ -177,13 +177,13 @@ namespace SystemZERO
                     : processName;
                 // IndexOf uses an exact string match, so names differing only in case count as
                 // distinct entries.
-                int exist = BannedProcessesListBox.Items.IndexOf(bannedName);
+                int index = BannedProcessesListBox.Items.IndexOf(bannedName);
                 // svchost.exe and idle.exe are refused, matching the names hidden from the active
                 // list.
                 if ((!bannedName.Equals("svchost.exe", StringComparison.CurrentCultureIgnoreCase)) &&
                     (!bannedName.Equals("idle.exe", StringComparison.CurrentCultureIgnoreCase)))
                 {
-                    if (exist < 0)
+                    if (index < 0)
                     {
                         BannedProcessesListBox.Items.Add(bannedName);
                     }
@@ -206,14 +206,14 @@ namespace SystemZERO
                 // is off.
                 if (BannedProcessesListBox.Items.Count > 0 & (!EnableProcessMonitorCB.Checked))
                 {
-                    if (asknot)
+                    if (askToEnable)
                     {
-                        DialogResult notQuestion =
+                        DialogResult answer =
                             MessageBox.Show(@"Would you like to enable process monitor?",
                                 @"Process monitor is disabled",
                                 MessageBoxButtons.YesNo,
                                 MessageBoxIcon.Question);
-                        if (notQuestion == DialogResult.Yes)
+                        if (answer == DialogResult.Yes)
                         {
                             EnableProcessMonitorCB.Checked = true;
                         }
@@ -607,10 +607,10 @@ namespace SystemZERO
                 // The list shows names with ".exe" appended, but GetProcessesByName takes the name
                 // without extension. For example, "notepad.exe" becomes "notepad".
                 string procname = ActiveProcessCLB.SelectedItem.ToString().EndsWith(".exe") ? ActiveProcessCLB.SelectedItem.ToString().Remove((ActiveProcessCLB.SelectedItem.ToString().Length - 4)) : ActiveProcessCLB.SelectedItem.ToString();
-                Process[] thingy = Process.GetProcessesByName(procname);
+                Process[] processes = Process.GetProcessesByName(procname);
                 // Every instance with that name is killed. A failure in any one surfaces as an
                 // exception caught below.
-                Parallel.ForEach(thingy.ToList(), p => p.Kill());
+                Parallel.ForEach(processes.ToList(), p => p.Kill());
                 RefreshListButton.PerformClick();
             }
             catch (Exception ex)
@@ -932,10 +932,10 @@ namespace SystemZERO
                 // remainder can be reopened writable under LocalMachine.
                 string keyName = RmlmRunKey.ToString();
                 RegistryKey rKey = Registry.LocalMachine;
-                string keyNameWit = keyName;
-                keyNameWit = keyNameWit.Substring(keyNameWit.IndexOf(@"\", StringComparison.Ordinal));
-                keyNameWit = keyNameWit.Remove(0, 1);
-                rKey = rKey.OpenSubKey(keyNameWit, true);
+                string subKeyName = keyName;
+                subKeyName = subKeyName.Substring(subKeyName.IndexOf(@"\", StringComparison.Ordinal));
+                subKeyName = subKeyName.Remove(0, 1);
+                rKey = rKey.OpenSubKey(subKeyName, true);
                 if (rKey != null)
                 {
                     // Writes under a fixed value name, so repeated calls overwrite one entry

@@ -522,8 +522,8 @@ namespace SystemZERO
 
         var typedNames = registryValueNames.ToList();
 
-        // Sets _curSubKey and _curRegKey before the tests below, because IsExist and DoesExist
-        // read those fields rather than taking parameters.
+        // Sets _curSubKey and _curRegKey before the tests below, because MatchesCurrentName and
+        // MatchesCurrentPath read those fields rather than taking parameters.
         typedNames.ForEach(newKey =>
         {
           //when the new key is found the subkey name is assigned to _curSubKey
@@ -532,7 +532,7 @@ namespace SystemZERO
           _curRegKey = registryKeySet.Name;
 
           //Ignore the keys already in the Checked List Box
-          if (Array.Exists(registryKeySnapShot, IsExist) || Array.Exists(_keyArray, DoesExist) || IgnoredItemsLB.FindString(StartupItemsCLB.Items.ToString()) >= 0)
+          if (Array.Exists(registryKeySnapShot, MatchesCurrentName) || Array.Exists(_keyArray, MatchesCurrentPath) || IgnoredItemsLB.FindString(StartupItemsCLB.Items.ToString()) >= 0)
           {
             return;
           }
@@ -548,7 +548,7 @@ namespace SystemZERO
     /// <summary>
     /// Matches the "keyPath\valueName" form that AddItem stores in _keyArray.
     /// </summary>
-    private bool DoesExist(string regKeyPath)
+    private bool MatchesCurrentPath(string regKeyPath)
     {
       // ReSharper disable once AccessToModifiedClosure
       return regKeyPath == (_curRegKey + "\\" + _curSubKey);
@@ -557,7 +557,7 @@ namespace SystemZERO
     /// <summary>
     /// Exact, case-sensitive match against a name from the launch snapshot.
     /// </summary>
-    private bool IsExist(string oldKeyName)
+    private bool MatchesCurrentName(string oldKeyName)
     {
       return oldKeyName == _curSubKey;
     }
@@ -642,8 +642,8 @@ namespace SystemZERO
           }
           // Add returns the new item's index, and the full path is stored at the same index in
           // _keyArray. Checklist item i and _keyArray[i] therefore describe the same entry.
-          var hState = StartupItemsCLB.Items.Add((entryName + entryType), true);
-          _keyArray.SetValue((entryPath + "\\" + entryName), hState);
+          var index = StartupItemsCLB.Items.Add((entryName + entryType), true);
+          _keyArray.SetValue((entryPath + "\\" + entryName), index);
           ThreatCheck.Enabled = true;
 
           // Adds one to the blocked count shown on the label, for example "4" becomes "5". The

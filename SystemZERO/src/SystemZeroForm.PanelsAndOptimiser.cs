@@ -35,7 +35,7 @@ namespace SystemZERO
 
         private void ToggleGb(int panelNumber)
         {
-            var sender = (object)StatusPanel;
+            object sender = StatusPanel;
             // Panel numbers run 0 to 3 (status, startup, process, options). Any other value falls
             // back to the status panel.
             switch (panelNumber)
@@ -451,12 +451,12 @@ namespace SystemZERO
                           //optimise
                           optimiseProcess.MaxWorkingSet = optimiseProcess.MinWorkingSet;
                       }
-                      catch (Exception eX)
+                      catch (Exception ex)
                       {
                           // Failures are reported only when the OS major version is 6 or higher;
                           // on older systems they are dropped silently.
                           if (Environment.OSVersion.Version.Major >= 6)//only Vista and above have access to the methods this programme uses
-                              Task.Run(() => ErrorReport("Error on OptimiserEngine ", eX));
+                              Task.Run(() => ErrorReport("Error on OptimiserEngine ", ex));
                       }
                   }
                 );
@@ -517,8 +517,8 @@ namespace SystemZERO
                 // it is off, so a newly added programme does not sit unprocessed.
                 if ((OptimiseProcessesListBox.Items.Count > 0) && (!EnableProcessOptimiserCheckBox.Checked))
                 {
-                    var niceDialog = MessageBox.Show("Would you like to enable process optimiser?", "Process Optimiser", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
-                    if (niceDialog == DialogResult.Yes)
+                    var answer = MessageBox.Show("Would you like to enable process optimiser?", "Process Optimiser", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                    if (answer == DialogResult.Yes)
                         EnableProcessOptimiserCheckBox.Checked = true;
                 }
             }
