@@ -115,7 +115,7 @@ namespace ZERO.Tests
                 Assert.Equal(new[] { "Name", "Path" }, grid.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
                 Assert.Equal("/bin/true", grid.Rows.Cast<DataGridViewRow>().First(r => (r.Cells[0].Value as string) == "ZeroManagerProbe").Cells[1].Value);
                 Assert.EndsWith("Startup Manager [Administrator]", _form.Text);
-                Assert.Equal(0, C<ZEROShared.VistaApi.Margins>("_marg").Top);
+                Assert.Equal(0, C<ZEROShared.VistaApi.Margins>("_margins").Top);
             });
         }
 
@@ -266,7 +266,7 @@ namespace ZERO.Tests
             Ui.Fire(_form, "WinServButton_Click");
             Ui.WaitFor(() => Ui.Started().Split('\n').Contains("services.msc"));
 
-            Mail.Send(() => Ui.Fire(_form, "BtnOk_Click"), "DisplayServices");
+            Mail.Send(() => Ui.Fire(_form, "GetServicesButton_Click"), "DisplayServices");
 
             Assert.True(Ui.Run(() => C<ContextMenuStrip>("ServicePopup").Enabled));
             // With no service listed, Start and Stop have nothing to act on.

@@ -93,8 +93,8 @@ namespace ZEROSystem
         /// <summary>
         /// Values returned by Check to tell folder shortcuts from registry values.
         /// </summary>
-        private const string Shortcutentry = "shortcut";
-        private const string Registryentry = "registry";
+        private const string ShortcutEntry = "shortcut";
+        private const string RegistryEntry = "registry";
         /// <summary>
         /// Column positions of Name and Path, matching the order in which RegToGrid and
         /// DirectoryToGrid add them.
@@ -109,18 +109,18 @@ namespace ZEROSystem
         private const int HtCaption = 2;
         private ServiceController[] _serviceArray;
         private Zero _zero = new Zero();
-        private VistaApi.Margins _marg;
+        private VistaApi.Margins _margins;
         private static string _allUsersStartup;
         private static string _userStartup;
         private static string _quickLaunchPath;
         private RegistryKey _keyInView;
         private DataGridView _gridInView;
         private string _shortcutInView;
-        private string _registryKeyInView;
+        private string _registryValueInView;
         private Rectangle _topRect = Rectangle.Empty;
-        private Rectangle _botRect = Rectangle.Empty;
-        private Rectangle _lefRect = Rectangle.Empty;
-        private Rectangle _rigRect = Rectangle.Empty;
+        private Rectangle _bottomRect = Rectangle.Empty;
+        private Rectangle _leftRect = Rectangle.Empty;
+        private Rectangle _rightRect = Rectangle.Empty;
 
         private IContainer components;
         private Label ServerNameLabel;
@@ -173,7 +173,7 @@ namespace ZEROSystem
         private CheckBox RefreshCheckBox;
         private TextBox txtServer;
         private Button WinServButton;
-        private Button BtnOk;
+        private Button GetServicesButton;
         private Button StopButton;
         private Button StartButton;
         private TabPage ProcessesTab;
@@ -217,12 +217,12 @@ namespace ZEROSystem
             {
                 return;
             }
-            _marg.Top = 11;
-            _marg.Left = 11;
-            _marg.Right = 12;
-            _marg.Bottom = 49;
+            _margins.Top = 11;
+            _margins.Left = 11;
+            _margins.Right = 12;
+            _margins.Bottom = 49;
             Paint += ZEROSystemForm_Paint;
-            VistaApi.DwmExtendFrameIntoClientArea(Handle, ref _marg);
+            VistaApi.DwmExtendFrameIntoClientArea(Handle, ref _margins);
         }
         /// <summary>
         /// Base processing runs first so m.Result holds the default hit-test answer. Only a plain
@@ -252,7 +252,7 @@ namespace ZEROSystem
             var x = (lParam << 16) >> 16;
             var y = lParam >> 16;
             var clientPoint = PointToClient(new Point(x, y));
-            if (clientPoint.Y < _marg.Top)
+            if (clientPoint.Y < _margins.Top)
             {
                 return true;
             }
@@ -506,22 +506,22 @@ namespace ZEROSystem
         /// failure the tab is hidden through DisableTabPage, which marshals to the UI thread. An
         /// empty view is then returned so the grid binding still gets a value.
         /// </summary>
-        private DataView RegToGrid(string tableName, RegistryKey registryPath, TabPage theTabPage)
+        private DataView RegToGrid(string tableName, RegistryKey registryKey, TabPage theTabPage)
         {
             var regTable = new DataTable(tableName);
             try
             {
                 regTable.Columns.Add("Name");
                 regTable.Columns.Add("Path");
-                var subKeyNames = registryPath.GetValueNames();
-                Array.ForEach(subKeyNames, (valuename) =>
+                var valueNames = registryKey.GetValueNames();
+                Array.ForEach(valueNames, (valuename) =>
                 {
                     // The unnamed default value comes back with an empty name and is skipped.
                     if (string.IsNullOrWhiteSpace(valuename)) return;
                     var regRow = regTable.NewRow();
                     regRow["Name"] = valuename;
                     // ReSharper disable once PossibleNullReferenceException
-                    regRow["Path"] = registryPath.GetValue(valuename).ToString();
+                    regRow["Path"] = registryKey.GetValue(valuename).ToString();
                     regTable.Rows.Add(regRow);
                 });
                 return regTable.DefaultView;
@@ -571,10 +571,10 @@ namespace ZEROSystem
                     dataRow["Path"] = item.FullName;
                     if (Environment.OSVersion.Version.Major == 6)
                     {
-                        var tempFolderLocation = directoryPath + "\\" + item.Name;
+                        var shortcutPath = directoryPath + "\\" + item.Name;
                         var shell = (IWshRuntimeLibrary.WshShell)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("72C24DD5-D70A-438B-8A42-98424B88AFB8")));
                         // ReSharper disable once SuspiciousTypeConversion.Global
-                        var shortcut = shell.CreateShortcut(tempFolderLocation) as IWshRuntimeLibrary.IWshShortcut;
+                        var shortcut = shell.CreateShortcut(shortcutPath) as IWshRuntimeLibrary.IWshShortcut;
                         // ReSharper disable once SuspiciousTypeConversion.Global
                         if (shortcut != null)
                         {
@@ -698,7 +698,7 @@ namespace ZEROSystem
         {
             Application.Exit();
         }
-        private void BtnOk_Click(object sender, EventArgs e)
+        private void GetServicesButton_Click(object sender, EventArgs e)
         {
             DisplayServices();
             ServicePopup.Enabled = true;
@@ -761,8 +761,8 @@ namespace ZEROSystem
         {
             try
             {
-                var getAProcesses = Process.GetProcessesByName(ProcessGrid["ProcessName", CurrentRow(ProcessGrid)].Value.ToString());
-                Parallel.ForEach(getAProcesses, myProcess =>
+                var processes = Process.GetProcessesByName(ProcessGrid["ProcessName", CurrentRow(ProcessGrid)].Value.ToString());
+                Parallel.ForEach(processes, myProcess =>
                 {
                     if (myProcess.Responding)
                     {
@@ -1057,31 +1057,31 @@ namespace ZEROSystem
             {
                 switch (Check(false))
                 {
-                    case Shortcutentry:
+                    case ShortcutEntry:
                         if (_shortcutInView != null)
                         {
                             if (MessageBox.Show(@"Are you sure want to delete the shortcut link """ + _gridInView.SelectedCells[CellName].Value + @"""?", @"Delete entry", MessageBoxButtons.YesNo) == DialogResult.Yes)
                             {
                                 try
                                 {
-                                    var itemFolderSubDir = string.Empty;
+                                    var itemFolder = string.Empty;
                                     if (TabControl.SelectedTab == QuickLaunchTab)
                                     {
-                                        itemFolderSubDir = _quickLaunchPath;
+                                        itemFolder = _quickLaunchPath;
                                     }
                                     if (TabControl.SelectedTab == StartupCommonTab)
                                     {
-                                        itemFolderSubDir = _allUsersStartup;
+                                        itemFolder = _allUsersStartup;
                                     }
                                     if (TabControl.SelectedTab == StartupUserTab)
                                     {
-                                        itemFolderSubDir = _userStartup;
+                                        itemFolder = _userStartup;
                                     }
                                     // Only the three folder tabs set a folder; on any other tab
                                     // the message is shown and nothing is deleted.
-                                    if (!string.IsNullOrEmpty(itemFolderSubDir))
+                                    if (!string.IsNullOrEmpty(itemFolder))
                                     {
-                                        System.IO.File.Delete(itemFolderSubDir + @"\" + _gridInView.SelectedCells[CellName].Value);
+                                        System.IO.File.Delete(itemFolder + @"\" + _gridInView.SelectedCells[CellName].Value);
                                     }
                                     else
                                     {
@@ -1101,7 +1101,7 @@ namespace ZEROSystem
                             MessageBox.Show(@"Please select an entry from the Grid!");
                         }
                         break;
-                    case Registryentry:
+                    case RegistryEntry:
                         if (_keyInView != null)
                         {
                             if (MessageBox.Show(@"Are you sure you want to delete the registry key """ + _gridInView.SelectedCells[CellName].Value + @"""?", @"Delete the entry """ + _gridInView.SelectedCells[CellName].Value + @"""", MessageBoxButtons.YesNo) == DialogResult.Yes)
@@ -1132,7 +1132,7 @@ namespace ZEROSystem
                                             // throwOnMissingValue true makes a value that is
                                             // already gone raise an exception, which lands in the
                                             // catch and is reported.
-                                            oldLocation.DeleteValue(_registryKeyInView, true);
+                                            oldLocation.DeleteValue(_registryValueInView, true);
                                             oldLocation.Close();
                                         }
                                     }
@@ -1161,7 +1161,7 @@ namespace ZEROSystem
         /// <summary>
         /// With addingItemsToGrid true, the answer depends only on the selected tab, so adding
         /// works on an empty grid. With false, it needs something in view and, as a side effect,
-        /// caches the selected path in _shortcutInView or the selected name in _registryKeyInView.
+        /// caches the selected path in _shortcutInView or the selected name in _registryValueInView.
         /// The delete and edit handlers read those fields afterwards. It returns null after showing
         /// a message when nothing is in view.
         /// </summary>
@@ -1171,9 +1171,9 @@ namespace ZEROSystem
             {
                 if (TabControl.SelectedTab == StartupCommonTab || TabControl.SelectedTab == StartupUserTab || TabControl.SelectedTab == QuickLaunchTab)
                 {
-                    return Shortcutentry;
+                    return ShortcutEntry;
                 }
-                return Registryentry;
+                return RegistryEntry;
             }
             if (_keyInView != null || _shortcutInView != null)
             {
@@ -1182,10 +1182,10 @@ namespace ZEROSystem
                 if (_keyInView == null)
                 {
                     _shortcutInView = _gridInView.SelectedCells[CellPath].Value.ToString();
-                    return Shortcutentry;
+                    return ShortcutEntry;
                 }
-                _registryKeyInView = _gridInView.SelectedCells[CellName].Value.ToString();
-                return Registryentry;
+                _registryValueInView = _gridInView.SelectedCells[CellName].Value.ToString();
+                return RegistryEntry;
             }
             MessageBox.Show(@"No value selected!", @"Invalid Choice");
             return null;
@@ -1333,20 +1333,20 @@ namespace ZEROSystem
             var aForm = new SubForm();
             try
             {
-                var itemFolderSubDir = string.Empty;
+                var itemFolder = string.Empty;
                 if (TabControl.SelectedTab == StartupUserTab)
                 {
-                    itemFolderSubDir = _userStartup;
+                    itemFolder = _userStartup;
                     aForm.NameLabel.Text = @"Name of the shortcut link";
                 }
                 if (TabControl.SelectedTab == StartupCommonTab)
                 {
-                    itemFolderSubDir = _allUsersStartup;
+                    itemFolder = _allUsersStartup;
                     aForm.NameLabel.Text = @"Name of the shortcut link";
                 }
                 if (TabControl.SelectedTab == QuickLaunchTab)
                 {
-                    itemFolderSubDir = _quickLaunchPath;
+                    itemFolder = _quickLaunchPath;
                     aForm.NameLabel.Text = @"Name of the shortcut link";
                 }
                 aForm.Text = @"Add Item";
@@ -1357,7 +1357,7 @@ namespace ZEROSystem
                 {
                     // Check(true) classifies by tab only. The registry branch relies on
                     // _keyInView, which TabControl_Click sets for every registry tab.
-                    if (Check(true) == Registryentry)
+                    if (Check(true) == RegistryEntry)
                     {
                         var oldKey = _keyInView.ToString();
                         RegistryKey oldLocation = oldKey.StartsWith(@"HKEY_LOCAL_MACHINE")
@@ -1378,14 +1378,14 @@ namespace ZEROSystem
                             }
                         }
                     }
-                    else if (Check(true) == Shortcutentry)
+                    else if (Check(true) == ShortcutEntry)
                     {
                         var shell = (IWshRuntimeLibrary.WshShell)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("72C24DD5-D70A-438B-8A42-98424B88AFB8")));
                         // Here ".lnk" is always appended to the typed name, so "x" becomes "x.lnk"
                         // and "x.lnk" becomes "x.lnk.lnk".
-                        var tempFolderLocation = "\\" + aForm.NameEdit.Text;
+                        var shortcutName = "\\" + aForm.NameEdit.Text;
                         // ReSharper disable once SuspiciousTypeConversion.Global
-                        var shortcut = shell.CreateShortcut(itemFolderSubDir + tempFolderLocation + ".lnk") as IWshRuntimeLibrary.IWshShortcut;
+                        var shortcut = shell.CreateShortcut(itemFolder + shortcutName + ".lnk") as IWshRuntimeLibrary.IWshShortcut;
                         // ReSharper disable once SuspiciousTypeConversion.Global
                         if (shortcut != null)
                         {
@@ -1416,18 +1416,18 @@ namespace ZEROSystem
                 var aForm = new SubForm();
                 try
                 {
-                    var itemFolderSubDir = string.Empty;
+                    var itemFolder = string.Empty;
                     if (TabControl.SelectedTab == QuickLaunchTab)
                     {
-                        itemFolderSubDir = _quickLaunchPath;
+                        itemFolder = _quickLaunchPath;
                     }
                     if (TabControl.SelectedTab == StartupCommonTab)
                     {
-                        itemFolderSubDir = _allUsersStartup;
+                        itemFolder = _allUsersStartup;
                     }
                     if (TabControl.SelectedTab == StartupUserTab)
                     {
-                        itemFolderSubDir = _userStartup;
+                        itemFolder = _userStartup;
                     }
                     aForm.Text = @"Edit the Item """ + _gridInView.SelectedCells[CellName].Value + @"""";
                     aForm.NameEdit.Text = _gridInView.SelectedCells[CellName].Value.ToString();
@@ -1436,11 +1436,11 @@ namespace ZEROSystem
                     // file on every OS version.
                     if (TabControl.SelectedTab == QuickLaunchTab || TabControl.SelectedTab == StartupCommonTab || TabControl.SelectedTab == StartupUserTab)
                     {
-                        var tempFolderLocation = itemFolderSubDir + "\\" + aForm.NameEdit.Text;
+                        var shortcutPath = itemFolder + "\\" + aForm.NameEdit.Text;
                         // ReSharper disable once RedundantCast
                         var shell = (IWshRuntimeLibrary.WshShell)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("72C24DD5-D70A-438B-8A42-98424B88AFB8")));
                         // ReSharper disable once SuspiciousTypeConversion.Global
-                        var shortcut = shell.CreateShortcut(tempFolderLocation) as IWshRuntimeLibrary.IWshShortcut;
+                        var shortcut = shell.CreateShortcut(shortcutPath) as IWshRuntimeLibrary.IWshShortcut;
                         // ReSharper disable once SuspiciousTypeConversion.Global
                         if (shortcut != null)
                         {
@@ -1452,7 +1452,7 @@ namespace ZEROSystem
                     {
                         // Check runs again after the dialog, re-reading the selected cells into
                         // the cached fields before the change is applied.
-                        if (Check(false) == Registryentry)
+                        if (Check(false) == RegistryEntry)
                         {
                             var oldKey = _keyInView.ToString();
                             RegistryKey oldLocation = oldKey.StartsWith(@"HKEY_LOCAL_MACHINE")
@@ -1470,29 +1470,29 @@ namespace ZEROSystem
                                     // edit into a rename; when the name is unchanged the value is
                                     // simply rewritten. SetValue with a string stores REG_SZ
                                     // whatever the original type was.
-                                    oldLocation.DeleteValue(_registryKeyInView, true);
+                                    oldLocation.DeleteValue(_registryValueInView, true);
                                     oldLocation.SetValue(aForm.NameEdit.Text, aForm.FileButtonEdit.Text);
                                     oldLocation.Close();
                                 }
                             }
                         }
-                        else if (Check(false) == Shortcutentry)
+                        else if (Check(false) == ShortcutEntry)
                         {
                             // The shortcut is replaced rather than updated: the old file is
                             // removed by its grid name, then a new .lnk is written under the
                             // edited name.
-                            System.IO.File.Delete(itemFolderSubDir + @"\" + _gridInView.SelectedCells[CellName].Value);
+                            System.IO.File.Delete(itemFolder + @"\" + _gridInView.SelectedCells[CellName].Value);
                             var shell = (IWshRuntimeLibrary.WshShell)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("72C24DD5-D70A-438B-8A42-98424B88AFB8")));
-                            var tempFolderLocation = "\\" + aForm.NameEdit.Text;
+                            var shortcutName = "\\" + aForm.NameEdit.Text;
                             // The grid name of an existing shortcut usually already ends in
                             // ".lnk". The extension is appended only when missing, so "x.lnk"
                             // stays "x.lnk" and "x" becomes "x.lnk".
-                            if (tempFolderLocation.EndsWith(".lnk") == false)
+                            if (shortcutName.EndsWith(".lnk") == false)
                             {
-                                tempFolderLocation = tempFolderLocation + ".lnk";
+                                shortcutName = shortcutName + ".lnk";
                             }
                             // ReSharper disable once SuspiciousTypeConversion.Global
-                            var shortcut = shell.CreateShortcut(itemFolderSubDir + tempFolderLocation) as IWshRuntimeLibrary.IWshShortcut;
+                            var shortcut = shell.CreateShortcut(itemFolder + shortcutName) as IWshRuntimeLibrary.IWshShortcut;
                             // ReSharper disable once SuspiciousTypeConversion.Global
                             if (shortcut != null)
                             {
@@ -1534,15 +1534,15 @@ namespace ZEROSystem
             var g = e.Graphics;
             if (IsGlassEnabled())
             {
-                _topRect = new Rectangle(0, 0, ClientSize.Width, _marg.Top);
-                _lefRect = new Rectangle(0, 0, _marg.Left, ClientSize.Height);
-                _rigRect = new Rectangle(ClientSize.Width - _marg.Right, 0, _marg.Right, ClientSize.Height);
-                _botRect = new Rectangle(0, ClientSize.Height - _marg.Bottom, ClientSize.Width, _marg.Bottom);
+                _topRect = new Rectangle(0, 0, ClientSize.Width, _margins.Top);
+                _leftRect = new Rectangle(0, 0, _margins.Left, ClientSize.Height);
+                _rightRect = new Rectangle(ClientSize.Width - _margins.Right, 0, _margins.Right, ClientSize.Height);
+                _bottomRect = new Rectangle(0, ClientSize.Height - _margins.Bottom, ClientSize.Width, _margins.Bottom);
                 // Draw glass areas black.
                 g.FillRectangle(b, _topRect);
-                g.FillRectangle(b, _lefRect);
-                g.FillRectangle(b, _rigRect);
-                g.FillRectangle(b, _botRect);
+                g.FillRectangle(b, _leftRect);
+                g.FillRectangle(b, _rightRect);
+                g.FillRectangle(b, _bottomRect);
             }
             b.Dispose();
         }
@@ -1613,7 +1613,7 @@ namespace ZEROSystem
                     RPAdd.Text = @"Add an item: Disabled (admin privileges required)";
                     // Non-admins may still add on the Quick Launch tab, whose folder is built from
                     // the user's own profile variables.
-                    RPAdd.Enabled = TabControl.SelectedTab == QuickLaunchTab ? true : false;
+                    RPAdd.Enabled = TabControl.SelectedTab == QuickLaunchTab;
                     RPDelete.Text = @"Delete this item: Disabled (admin privileges required)";
                     RPEdit.Text = @"Edit this item: Disabled (admin privileges required)";
                     RPRun.Text = @"Execute this item: Current selection is empty!";
@@ -1759,7 +1759,7 @@ namespace ZEROSystem
             WindowsServiceTab = new TabPage();
             StopButton = new Button();
             StartButton = new Button();
-            BtnOk = new Button();
+            GetServicesButton = new Button();
             WinServButton = new Button();
             RefreshCheckBox = new CheckBox();
             txtServer = new TextBox();
@@ -2021,8 +2021,8 @@ namespace ZEROSystem
             SetUpTabPage(RunOnceExTab, "RunOnceExTab", 4, "HKLM / Run Once Ex", RunOnceExGrid);
             SetUpTabPage(StartupUserTab, "StartupUserTab", 5, "Startup (Current User)", StartupUserGrid);
             SetUpTabPage(StartupCommonTab, "StartupCommonTab", 6, "Startup (All Users)", StartupCommonGrid);
-            SetUpTabPage(WindowsServiceTab, "WindowsServiceTab", 7, "Windows Services", StopButton, StartButton, BtnOk, WinServButton, RefreshCheckBox, txtServer, ServicesGrid, ServerNameLabel);
-            WindowsServiceTab.Click += BtnOk_Click;
+            SetUpTabPage(WindowsServiceTab, "WindowsServiceTab", 7, "Windows Services", StopButton, StartButton, GetServicesButton, WinServButton, RefreshCheckBox, txtServer, ServicesGrid, ServerNameLabel);
+            WindowsServiceTab.Click += GetServicesButton_Click;
             SetUpTabPage(ProcessesTab, "ProcessesTab", 8, "Processes", EndProcessButton, WTMButton, RefreshProcessCB, GetProcessesButton, ProcessGrid);
             SetUpTabPage(HKCURunServicesTab, "HKCURunServicesTab", 9, "HKCU / Run Services", HKCURunServicesGrid);
             SetUpTabPage(HKCURunServicesOnceTab, "HKCURunServicesOnceTab", 10, "HKCU / Run Services Once", HKCURunServicesOnceGrid);
@@ -2055,15 +2055,15 @@ namespace ZEROSystem
             StartButton.Text = "&Start";
             StartButton.UseVisualStyleBackColor = true;
             StartButton.Click += StartButton_Click;
-            BtnOk.Font = smallFont;
-            BtnOk.Location = new Point(515, 6);
-            BtnOk.Name = "BtnOk";
-            BtnOk.Size = new Size(299, 23);
-            BtnOk.TabIndex = 4;
-            BtnOk.Text = "&Get Services";
-            BtnOk.UseCompatibleTextRendering = true;
-            BtnOk.UseVisualStyleBackColor = true;
-            BtnOk.Click += BtnOk_Click;
+            GetServicesButton.Font = smallFont;
+            GetServicesButton.Location = new Point(515, 6);
+            GetServicesButton.Name = "GetServicesButton";
+            GetServicesButton.Size = new Size(299, 23);
+            GetServicesButton.TabIndex = 4;
+            GetServicesButton.Text = "&Get Services";
+            GetServicesButton.UseCompatibleTextRendering = true;
+            GetServicesButton.UseVisualStyleBackColor = true;
+            GetServicesButton.Click += GetServicesButton_Click;
             WinServButton.Font = smallFont;
             WinServButton.Location = new Point(3, 6);
             WinServButton.Name = "WinServButton";
