@@ -514,29 +514,29 @@ namespace SystemZERO
     /// Treats a value name as new only if it is not in the launch snapshot and its full path is not
     /// already in _keyArray. New names are added through AddItem.
     /// </summary>
-    private void RegistryAddition(RegistryKey registryKeySet, string[] registryKeySnapShot)
+    private void RegistryAddition(RegistryKey registryKey, string[] registryKeySnapShot)
     {
       try
       {
-        var registryValueNames = registryKeySet.GetValueNames();
+        var registryValueNames = registryKey.GetValueNames();
 
         var typedNames = registryValueNames.ToList();
 
-        // Sets _curSubKey and _curRegKey before the tests below, because MatchesCurrentName and
+        // Sets _curValueName and _curRegKey before the tests below, because MatchesCurrentName and
         // MatchesCurrentPath read those fields rather than taking parameters.
-        typedNames.ForEach(newKey =>
+        typedNames.ForEach(valueName =>
         {
-          //when the new key is found the subkey name is assigned to _curSubKey
-          _curSubKey = newKey;
+          //when the new value is found its name is assigned to _curValueName
+          _curValueName = valueName;
           //when the new key is found the Registry SubKey is assigned to _curRegKey
-          _curRegKey = registryKeySet.Name;
+          _curRegKey = registryKey.Name;
 
           //Ignore the keys already in the Checked List Box
           if (Array.Exists(registryKeySnapShot, MatchesCurrentName) || Array.Exists(_keyArray, MatchesCurrentPath) || IgnoredItemsLB.FindString(StartupItemsCLB.Items.ToString()) >= 0)
           {
             return;
           }
-          Task.Run(() => AddItem(newKey, registryKeySet.Name, true));
+          Task.Run(() => AddItem(valueName, registryKey.Name, true));
         });
       }
       catch (Exception ex)
@@ -551,15 +551,15 @@ namespace SystemZERO
     private bool MatchesCurrentPath(string regKeyPath)
     {
       // ReSharper disable once AccessToModifiedClosure
-      return regKeyPath == (_curRegKey + "\\" + _curSubKey);
+      return regKeyPath == (_curRegKey + "\\" + _curValueName);
     }
 
     /// <summary>
     /// Exact, case-sensitive match against a name from the launch snapshot.
     /// </summary>
-    private bool MatchesCurrentName(string oldKeyName)
+    private bool MatchesCurrentName(string oldValueName)
     {
-      return oldKeyName == _curSubKey;
+      return oldValueName == _curValueName;
     }
 
     /// <summary>

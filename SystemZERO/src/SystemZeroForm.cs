@@ -280,7 +280,7 @@ namespace SystemZERO
 
         #region Init
 
-        private string _curSubKey = string.Empty;
+        private string _curValueName = string.Empty;
         private string _curRegKey = string.Empty;
         private string _section = string.Empty;
 
