@@ -14,12 +14,10 @@ namespace ZERO.Tests
         [Fact]
         public void StartupUri_NamesTheCompiledWindow()
         {
-            var buildFolder = AppDomain.CurrentDomain.BaseDirectory;
-            var root = Path.GetFullPath(Path.Combine(buildFolder, "..", "..", "..", "..", ".."));
+            var root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
             var startupUri = (string)XDocument.Load(Path.Combine(root, "SystemZERO_WPF", "src", "App.xaml")).Root.Attribute("StartupUri");
             var resource = Path.ChangeExtension(startupUri.ToLowerInvariant(), ".baml");
-            var exe = Path.Combine(root, "SystemZERO_WPF", "bin", Path.GetFileName(Path.GetDirectoryName(buildFolder.TrimEnd('/'))),
-                "net48", "SystemZERO_WPF.exe");
+            var exe = Path.Combine(root, "SystemZERO_WPF", "bin", "Debug", "net48", "SystemZERO_WPF.exe");
 
             using (var reader = new ResourceReader(Assembly.LoadFrom(exe).GetManifestResourceStream("SystemZERO_WPF.g.resources")))
             {
